@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Uses the base local disk behaviour unchanged.
+/// </summary>
+public class PlayerServices_MetroAppstore : PlayerServices {
+	
+}
