@@ -55,7 +55,7 @@ public class AIGoalAttack : AIGoal
 			return false;
 
 		var faction = MapManager.instance.GetFaction(Agent.Actor.FactionType);
-		if (faction.VisibilityOf(entity) != Faction.VisibilityLevel.None)
+		if (faction.VisibilityOf(entity) != Constants.VisibleStates.Visible)
 			return false;
 
 		Map.Cell attackPos;

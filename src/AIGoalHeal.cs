@@ -31,7 +31,7 @@ public class AIGoalHeal : AIGoal
 			return false;
 
 		var faction = MapManager.instance.GetFaction(Agent.Actor.FactionType);
-		if (faction.VisibilityOf(entity) != Faction.VisibilityLevel.None)
+		if (faction.VisibilityOf(entity) != Constants.VisibleStates.Visible)
 			return false;
 
 		Map.Cell attackPos = Agent.FindBestAttackPosition(_targetActor, false);

@@ -27,7 +27,7 @@ public class AOESpell : Spell
   protected override void EnterCharge(CastState previousState)
   {
     AudioManager.Instance.playSound(SoundFile, HBAudioType.SFX);
-    CastStateEvents[Convert.ToInt32(CastState.Charge)](this, Caster.FactionType);
+    CastStateEvents[Convert.ToInt32(CastState.Charge)].Invoke(this, Caster.FactionType);
 
     // An empty EffectName falls back to the generic spell effect.
     if (EffectName == string.Empty) {

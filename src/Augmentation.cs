@@ -13,7 +13,7 @@ class Augmentation : AOESpell
     const float buffAmount = 0.4f;
     IsHeroSpell = true;
     Name = StringTable.GetString("SPELL.NAME.AUGMENTATION");
-    Type = Spell.SpellType.Augmentation;
+    Type = SpellType.Augmentation;
     PhysicalDamageIncrease = buffAmount;
     CooldownTime = 2;
     CooldownTimeRemaining = 0;

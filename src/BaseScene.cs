@@ -420,7 +420,7 @@ public abstract class BaseScene : MonoBehaviour, IJSSerializable
     }
 
     // Adds and registers an actor of a particular faction with the scene.
-    public void AddActor(Actor actor, Constants.FactionType faction, int x, int y, bool active)
+    public void AddActor(Actor actor, Constants.FactionType faction, int x, int y, bool active = true)
     {
         if (actor == null)
         {
@@ -455,7 +455,7 @@ public abstract class BaseScene : MonoBehaviour, IJSSerializable
     }
 
     // Adds and registers a structure of a particular faction with the scene.
-    public void AddPOI(PointOfInterest poi, Constants.FactionType faction, int x, int y, bool active)
+    public void AddPOI(PointOfInterest poi, Constants.FactionType faction, int x, int y, bool active = true)
     {
         if (poi == null)
         {

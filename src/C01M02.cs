@@ -582,7 +582,7 @@ public class C01M02 : BaseScene
         }
     }
 
-    void OnEnemyHeroSpellFinished(Bridaro.Common.Spell unused)
+    void OnEnemyHeroSpellFinished(Spell unused)
     {
         // This unsubscribes on the first finish, so each scripted cast resumes combat exactly
         // once.

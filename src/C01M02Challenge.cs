@@ -3,15 +3,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using TelmeRen.View;
 
 using Bridaro.Common;
-using Bridaro.Gameplay;
-using Bridaro.Gameplay.Search;
-using Bridaro.Gameplay.AI;
-using Bridaro.Missions;
-using Bridaro.Missions.Leaderboard;
-using Bridaro.Missions.Chapter01;
 
 /// <summary>
 /// Mission script for the challenge version of this map. Deaths, captures and moves set flags or a

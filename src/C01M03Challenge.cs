@@ -618,7 +618,7 @@ public class C01M03Challenge : BaseScene {
     }
 
     protected override void Start() {
-        this.Name = "C01M01Challenge";
+        this.Name = "C01M03Challenge";
         Logger.LogMessage(this.Name + " challenge mode enabled.");
 
         this.mapManager = MapManager.instance;

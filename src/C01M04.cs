@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using JsonFx.Json;
 using Bridaro.Common;
 
 public class C01M04 : BaseScene

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using Bridaro.GameData;
 
 /// <summary>
 /// Scripted challenge mission. Story triggers are driven by engine callbacks (camera pans, dialog
@@ -39,7 +38,7 @@ public class C01M04Challenge : BaseScene
 	Blocker gate, drawbridge;
 	Port port1, port2;
 	Ruin ruin;
-	PointOfInterest monastery1, town1, town2, town3, keep1, keep2, keep3, keep4;
+	Structure monastery1, town1, town2, town3, keep1, keep2, keep3, keep4;
 	Monolith monolith1, monolith2, monolith3, monolith4, monolith5;
 	
 	HashSet<CellPos> cellSet1, cellSet2, cellSet3;

@@ -670,7 +670,7 @@ public class C01M05 : BaseScene
   /// <summary>
   /// Movement replayed during load is ignored, so loading does not fire triggers again.
   /// </summary>
-  protected override void OnActorMoved(Actor actor, Bridaro.Map.Cell cell)
+  protected override void OnActorMoved(Actor actor, Map.Cell cell)
   {
     if (Loading)
     {
@@ -768,7 +768,7 @@ public class C01M05 : BaseScene
   /// <summary>
   /// Forest triggers fire only for non-Decay units and each plays once, guarded by its saved flag.
   /// </summary>
-  protected override void OnActorEnteredForest(Actor actor, Bridaro.Map.Cell cell, int forestID)
+  protected override void OnActorEnteredForest(Actor actor, Map.Cell cell, int forestID)
   {
     if (actor.FactionType != Constants.FactionType.Decay)
     {

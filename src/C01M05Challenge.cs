@@ -3,7 +3,6 @@ using System;
 
 using Bridaro;
 using Bridaro.Common;
-using Bridaro.Common.Localization;
 
 public class C01M05Challenge : BaseScene
 {

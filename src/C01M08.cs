@@ -229,7 +229,7 @@ public class C01M08 : BaseScene {
 		base.Start();
 		
 		//setup AI radii
-		foreach( Actor a in mapManager.OpposingFaction.Actors ) {
+		foreach( Actor a in mapManager.EnemyFaction.Actors ) {
 			if( a == Floyd || a == chaosSpawn1 ) {
 				//nothing
 			} else {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System;
 using UnityEngine;
 using Bridaro.Common;
-using Bridaro.SaveLoad;
 using System.Collections;
 
 public class C01M08Challenge : BaseScene {
@@ -809,7 +808,7 @@ public class C01M08Challenge : BaseScene {
         base.Start();
         // Every opposing actor except Floyd and chaosSpawn1 gets a reaction radius of 15. Those
         // two get guard goals on decayCastle at Startup5 instead.
-        foreach (Actor actor in (IEnumerable<Actor>) this.mapManager.OpposingFaction.Actors)
+        foreach (Actor actor in (IEnumerable<Actor>) this.mapManager.EnemyFaction.Actors)
         {
             if (actor != this.Floyd && actor != this.chaosSpawn1)
                 this.SetReactionRadius(actor, 15);

@@ -10,7 +10,7 @@ class Chaos : AOESpell
   {
     IsHeroSpell = true;
     Name = StringTable.GetString("SPELL.NAME.CHAOS");
-    Type = Spell.SpellType.Chaos;
+    Type = SpellType.Chaos;
     // The minimum roll is Range(0, 0), so it is always 0; only the max damage changes, from 0 to
     // 2.
     MinDamageIncrease = 0.0f;

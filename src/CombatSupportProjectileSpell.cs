@@ -29,7 +29,7 @@ public class CombatSupportProjectileSpell : CombatSupportSpell
   protected override void EnterCharge(CastState previousState)
   {
     AudioManager.Instance.playSound(SoundFile, HBAudioType.SFX);
-    CastStateEvents[Convert.ToInt32(CastState.Charge)](this, Caster.FactionType);
+    CastStateEvents[Convert.ToInt32(CastState.Charge)].Invoke(this, Caster.FactionType);
     // Unlike AOESpell, no charge visuals are spawned here; the projectiles are the visuals.
     _castStartTime = _delayTime = Time.time;
   }
@@ -38,7 +38,7 @@ public class CombatSupportProjectileSpell : CombatSupportSpell
   {
     _delayTime = _releaseStartTime = Time.time;
 
-    CastStateEvents[Convert.ToInt32(CastState.Release)](this, Caster.FactionType);
+    CastStateEvents[Convert.ToInt32(CastState.Release)].Invoke(this, Caster.FactionType);
 
     _prefab = Resources.Load(PrefabName) as GameObject;
 
@@ -102,7 +102,7 @@ public class CombatSupportProjectileSpell : CombatSupportSpell
   protected override void EnterTravel(CastState previousState)
   {
     _travelStartTime = Time.time;
-    CastStateEvents[Convert.ToInt32(CastState.Travel)](this, Caster.FactionType);
+    CastStateEvents[Convert.ToInt32(CastState.Travel)].Invoke(this, Caster.FactionType);
   }
 
   protected override void UpdateTravel()

@@ -95,7 +95,7 @@ public class LoadingScene : MonoBehaviour
         }
 
         // Tip 3 is not shown on the first level.
-        if (_levelToLoad == "CO1M01" && loadingTipIndex == 3)
+        if (_levelToLoad == "C01M01" && loadingTipIndex == 3)
         {
             // The replacement draw is not checked against LastTip, so it can repeat the tip shown
             // last time.

@@ -3,19 +3,6 @@ using UnityEngine;
 using Bridaro.Common;
 
 /// <summary>
-/// Input states of the local player's side. Clicks are handled only in OurTurn, ShowingMoveRange
-/// and SpellAOESelection.
-/// </summary>
-public enum LocalFactionState
-{
-   OurTurn,
-   EnemyTurn,
-   ShowingMoveRange,
-   SpellAOESelection,
-   WaitingForAction
-}
-
-/// <summary>
 /// Human side: turns map clicks into events that depend on the current state, so the UI layer
 /// decides what each click means.
 /// </summary>
@@ -82,8 +69,7 @@ public class LocalFaction : Faction, IFactionView
             onUpdate = new StateMachine<LocalFactionState>.UpdateStateCallback(this.UpdateWaitingForAction),
             onExit = new StateMachine<LocalFactionState>.ExitStateCallback(this.ExitWaitingForAction)
       });
-      // This state has no id set, so it takes the enum default, which is OurTurn and not
-      // EnemyTurn.
+      // This state has no id set, so it takes the enum default, EnemyTurn.
       _stateMachine.AddState(new StateMachine<LocalFactionState>.State
       {
             onEnter = new StateMachine<LocalFactionState>.EnterStateCallback(this.EnterEnemyTurn),

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bridaro.Common;
-using Bridaro.Generator;
 
 /// <summary>
 /// Main menu scene controller. It wires the six menu buttons, sizes the button grid to whether

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Bridaro.Common;
-using Bridaro.MapMode;
-using Interfaces;
 
 /// <summary>
 /// Glue class that ties the passive <c>MapModeHudView</c> to its <c>IMapModeHudModel</c>.

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Bridaro.Common;
-using Bridaro.Generator;
 
 /// <summary>
 /// Global switches read when a map loads. They persist across scenes because they are static.

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Bridaro.Common;
-using Bridaro.Generator;
 
 /// <summary>
 /// Window listing each mission as a row. Unlocked rows are clickable, locked rows are masked, and

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Bridaro.Common;
-using Bridaro.Model;
-using Bridaro.Serializer;
 
 /// <summary>
 /// Point of interest that ferries one passenger by boat along its waypoint spline to the linked
@@ -53,7 +51,7 @@ public class Port : PointOfInterest {
 	}
 	
 	// Factory Method
-	public static PointOfInterest CreateInstance() {
+	public static Port CreateInstance() {
 		Port port = new Port() {
 				Name = StringTable.GetString("POI.NAME.PORT"),
 				Type = Constants.PoiType.Port,

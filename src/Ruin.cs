@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Bridaro.Common;
-using Bridaro.Model;
-using Bridaro.Serializer;
 
 /// <summary>
 /// Point of interest that gives its idol effect to the first faction that captures it, then
@@ -85,7 +83,7 @@ public class Ruin : Structure {
 	}
 	
 	// Factory Method
-	public static PointOfInterest CreateInstance(Constants.IdolType idolType) {
+	public static Ruin CreateInstance(Constants.IdolType idolType) {
 		var ruin = new Ruin(idolType) {
 			ActionType = Constants.PoiActionType.Searchable,
 			Name = StringTable.GetString("POI.NAME.RUIN"),

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Bridaro.Common;
-using Bridaro.Graphics.Animation;
 
 /// <summary>
 /// A POI which represents a structure
@@ -524,7 +523,7 @@ public class Structure : PointOfInterest
     /// </summary>
     /// <param name="type">The type of structrue we want to create</param>
     /// <returns>An instance of Structure</returns>
-    public static PointOfInterest CreateInstance(Constants.PoiType type)
+    public static Structure CreateInstance(Constants.PoiType type)
     {
         switch (type)
         {

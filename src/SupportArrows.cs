@@ -13,7 +13,7 @@ class SupportArrows : CombatSupportProjectileSpell
     DamageType = Constants.DamageType.Physical;
     Name = StringTable.GetString("SUPPORT.NAME.ARROWS");
     Description = StringTable.GetString("SUPPORT.DESCRIPTION.ARROWS");
-    Type = Spell.SpellType.CombatSupportArrows;
+    Type = SpellType.CombatSupportArrows;
     IconImage = "Spell_Support_Catapult";
     SoundFile = "spell/keepsupport/spell_keepSupport_01";
     EffectName = Constants.ParticleEffectsPath+"lightningBoltBase";

@@ -12,7 +12,7 @@ class SupportFireStorm : CombatSupportProjectileSpell
     DamageType = Constants.DamageType.Magical;
     Name = StringTable.GetString("SUPPORT.NAME.FIRESTORM");
     Description = StringTable.GetString("SUPPORT.DESCRIPTION.FIRESTORM");
-    Type = Spell.SpellType.CombatSupportFireballs;
+    Type = SpellType.CombatSupportFireballs;
     IconImage = "Spell_Support_Tower";
     SoundFile = "spell/towersupport/spell_towerSupport_01";
     EffectName = Constants.ParticleEffectsPath+"fireStormBase";

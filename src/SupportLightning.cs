@@ -15,7 +15,7 @@ class SupportLightning : CombatSupportSpell
     IsHeroSpell = false;
     Name = StringTable.GetString("SPELL.NAME.LIGHTNING");
     Description = StringTable.GetString("SPELL.DESCRIPTION.LIGHTNING");
-    Type = Spell.SpellType.CombatSupportLightning;
+    Type = SpellType.CombatSupportLightning;
     IconImage = "Icon_Spell_Lightning";
     SoundFile = string.Empty;
     EffectName = Constants.ParticleEffectsPath+"lightningBoltBase";

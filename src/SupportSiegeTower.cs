@@ -11,7 +11,7 @@ internal class SupportSiegeTower : CombatSupportSpell
     DamageType = Constants.DamageType.Physical;
     Name = StringTable.GetString("SUPPORT.NAME.SIEGETOWER");
     Description = StringTable.GetString("SUPPORT.DESCRIPTION.SIEGETOWER");
-    Type = Spell.SpellType.CombatSupportSiegeTower;
+    Type = SpellType.CombatSupportSiegeTower;
     IconImage = "Hero_Placeholder";
     SoundFile = "spell/towersupport/spell_towerSupport_01";
   }

@@ -16,7 +16,7 @@ public class UndoManager
 
     public void Save()
     {
-        if (MapManager.instance.Scene.Loading || MapManager.instance.CurrentFaction.FactionType != FactionTypes.Player) return;
+        if (MapManager.instance.Scene.Loading || MapManager.instance.CurrentFaction.FactionType != Constants.FactionType.Highborn) return;
         // _data2 takes the previous snapshot, so undo restores the state from one save back.
         _data2 = _data1;
         _data1 = MapManager.instance.SaveScene();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Bridaro.Common;
-using Bridaro.Utility;
 
 public class C01M01 : BaseScene
 {

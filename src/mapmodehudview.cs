@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Bridaro.Common;
-using MapParsing;
 using UnityEngine;
 
 public class MapModeHudView : IMapModeHudView
@@ -1541,7 +1540,7 @@ public class MapModeHudView : IMapModeHudView
             tempVector.y = 0.1f;
             sprite.transform.position = tempVector;
             Color color = Map.TerrainColors[(int)cell._terrainType];
-            if (cell._terrainType == Constants.TerrainType.Impassable)
+            if (cell._terrainType == Map.TerrainType.Impassible)
             {
                 color = Color.red;
             }

@@ -16,7 +16,7 @@ namespace Bridaro.Common
 		/// <summary>
 		/// Returns a direct child object with the given name, or null if no object exists.
 		/// </summary>
-		public static GameObject FindChildObject(GameObject parent, string name) 
+		public static GameObject FindChildObject(this GameObject parent, string name) 
 		{
 			return FindChildObject(parent, name, false);
 		}
@@ -26,7 +26,7 @@ namespace Bridaro.Common
 		/// its whole subtree, before the next sibling, so a deeper match under an earlier child
 		/// wins over a direct child further along.
 		/// </summary>
-		public static GameObject FindChildObject(GameObject parent, string name, bool searchChildren) 
+		public static GameObject FindChildObject(this GameObject parent, string name, bool searchChildren) 
 		{
 			if (parent == null)
 				return null;

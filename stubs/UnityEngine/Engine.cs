@@ -1,0 +1,148 @@
+// Stand-in for the engine's global services: Time, Screen, Application, QualitySettings, Debug.
+using System;
+
+namespace UnityEngine
+{
+	/// <summary>Fixed 1/30 s frames.</summary>
+	public static class Time
+	{
+		public static float time { get; private set; }
+		public static float timeSinceLevelLoad { get; internal set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static int frameCount { get { return EnginePlayer.Frame; } }
+		public static float timeScale { get; set; } = 1f;
+		public static float deltaTime { get { return (1f / 30f) * timeScale; } }
+		public static float unscaledDeltaTime { get { return 1f / 30f; } }
+
+		internal static void Advance(float frameTime)
+		{
+			time += frameTime * timeScale;
+			timeSinceLevelLoad += frameTime * timeScale;
+			realtimeSinceStartup += frameTime;
+		}
+
+		internal static void Reset()
+		{
+			time = 0f;
+			timeSinceLevelLoad = 0f;
+			realtimeSinceStartup = 0f;
+			timeScale = 1f;
+		}
+	}
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+
+		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
+	}
+
+	/// <summary>A 1920x1080 screen.</summary>
+	public static class Screen
+	{
+		static readonly int[,] Sizes = { { 1024, 768 }, { 1280, 720 }, { 1280, 800 }, { 1366, 768 }, { 1600, 900 }, { 1920, 1080 } };
+
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
+		public static bool fullScreen { get; set; } = true;
+		public static bool lockCursor { get; set; }
+		public static bool showCursor { get; set; } = true;
+		public static float dpi { get { return 96f; } }
+
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+
+		/// <summary>Common sizes, smallest first, ending with 1920x1080.</summary>
+		public static Resolution[] resolutions
+		{
+			get
+			{
+				Resolution[] list = new Resolution[Sizes.GetLength(0)];
+				for (int i = 0; i < list.Length; i++) list[i] = new Resolution { width = Sizes[i, 0], height = Sizes[i, 1], refreshRate = 60 };
+				return list;
+			}
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+			fullScreen = fullscreen;
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
+
+		internal static void Reset()
+		{
+			width = 1920;
+			height = 1080;
+			fullScreen = true;
+			lockCursor = false;
+			showCursor = true;
+		}
+	}
+
+	public enum RuntimePlatform
+	{
+		OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, OSXWebPlayer = 3, OSXDashboardPlayer = 4, WindowsWebPlayer = 5,
+		WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13
+	}
+
+	/// <summary>Finished once the level load it stands for has run.</summary>
+	public class AsyncOperation : YieldInstruction
+	{
+		public bool isDone { get; private set; }
+		public float progress { get { return isDone ? 1f : 0f; } }
+		public int priority { get; set; }
+		public bool allowSceneActivation { get; set; } = true;
+
+		internal void Complete() { isDone = true; }
+	}
+
+	public static class Application
+	{
+		public static string loadedLevelName { get; internal set; } = "";
+		public static bool isEditor { get { return false; } }
+		public static bool isPlaying { get { return true; } }
+		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
+
+		/// <summary>Loads at the end of the current frame.</summary>
+		public static void LoadLevel(string name) { EnginePlayer.RequestLoad(name, null); }
+
+		public static AsyncOperation LoadLevelAsync(string name)
+		{
+			AsyncOperation op = new AsyncOperation();
+			EnginePlayer.RequestLoad(name, op);
+			return op;
+		}
+
+		public static void Quit() { EnginePlayer.QuitRequested = true; }
+	}
+
+	public static class QualitySettings
+	{
+		public static int vSyncCount { get; set; } = 1;
+		public static int antiAliasing { get; set; }
+		public static int masterTextureLimit { get; set; }
+	}
+
+	/// <summary>One line a message on standard output.</summary>
+	public static class Debug
+	{
+		public static void Log(object message) { Console.WriteLine(message); }
+		public static void Log(object message, Object context) { Log(message); }
+		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
+		public static void LogWarning(object message, Object context) { LogWarning(message); }
+		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
+		public static void LogError(object message, Object context) { LogError(message); }
+		/// <summary>Message and stack, without the stand-in's reflection frames.</summary>
+		public static void LogException(Exception exception)
+		{
+			string[] frames = (exception.StackTrace ?? "").Split('\n');
+			string stack = string.Join("\n", Array.FindAll(frames, f => !f.TrimStart().StartsWith("at System.Reflection.")));
+			LogError(exception.GetType().Name + ": " + exception.Message + "\n" + stack.TrimEnd());
+		}
+		public static void LogException(Exception exception, Object context) { LogException(exception); }
+	}
+}
