@@ -25,10 +25,11 @@ public static class Levels
 	}
 
 	/// <summary>
-	/// Each size holds every cell its script places, looks up or tests, with one spare column so that
-	/// the last used column is a whole cell in the shorter, offset rows too. Row parity follows the
-	/// height (Map.IsOffset): C01M02 needs row 8 offset, so that (8, 7) and (9, 7) lie in front of the
-	/// gate at (8, 8). Forests sit on the units that their entry triggers wake.
+	/// Each map holds every cell its script places, looks up or tests, also where that cell lies in
+	/// one of the offset rows, which are a cell shorter. Which rows are offset follows the height
+	/// (Map.IsOffset): C01M02 needs row 8 offset, so that (8, 7) and (9, 7) lie in front of the gate
+	/// at (8, 8). Forests lie on the units that their entry triggers wake, or by the place the
+	/// trigger concerns (C01M03's forest 4 by ruin3, where units respawn until it is entered).
 	/// </summary>
 	private static readonly Dictionary<string, MapSpec> MissionMaps = new Dictionary<string, MapSpec>
 	{
@@ -98,7 +99,7 @@ public static class Levels
 		}
 
 		MapSpec spec;
-		if (!MissionMaps.TryGetValue(name, out spec))
+		if (name == null || !MissionMaps.TryGetValue(name, out spec))
 		{
 			throw new ArgumentException("No level is named " + name);
 		}
@@ -131,7 +132,7 @@ public static class Levels
 	/// <summary>
 	/// The map object is built inactive so that its grid is set before Map.Awake reads it.
 	/// </summary>
-	private static Map AddMap(MapSpec spec)
+	private static void AddMap(MapSpec spec)
 	{
 		GameObject mapObject = new GameObject("Map");
 		mapObject.SetActive(false);
@@ -167,7 +168,6 @@ public static class Levels
 		}
 
 		mapObject.SetActive(true);
-		return map;
 	}
 
 	/// <summary>

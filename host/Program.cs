@@ -24,14 +24,14 @@ internal static class Program
 		try
 		{
 			EnginePlayer.LoadLevelNow(firstLevel);
+			// One frame even with no input, so Awake, Start and the first Update have run.
+			RunFrames(1);
 		}
 		catch (ArgumentException e)
 		{
 			Console.WriteLine("[host] " + e.Message);
 			return 1;
 		}
-		// One frame even with no input, so Awake, Start and the first Update have run.
-		RunFrames(1);
 
 		string line;
 		while (!EnginePlayer.QuitRequested && (line = Console.ReadLine()) != null)

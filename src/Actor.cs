@@ -2333,12 +2333,12 @@ public class Actor : MapEntity
 		Dictionary<string, object> dict = base.Serialize();
 
 		dict.Add("Hitpoints", Hitpoints);
-		dict.Add("PhysicalDefense", PhysicalDefenseAccessor.FloatValue);
-		dict.Add("MagicalDefense", MagicalDefenseAccessor.FloatValue);
+		dict.Add("PhysicalDefense", PhysicalDefenseAccessor.BaseValue);
+		dict.Add("MagicalDefense", MagicalDefenseAccessor.BaseValue);
 		dict.Add("SquadSize", SquadSize);
 		dict.Add("MovementPointsRemaining", MovementPointsRemaining);
-		dict.Add("MaxDamage", MaxDamageAccessor.FloatValue);
-		dict.Add("MinDamage", MinDamageAccessor.FloatValue);
+		dict.Add("MaxDamage", MaxDamageAccessor.BaseValue);
+		dict.Add("MinDamage", MinDamageAccessor.BaseValue);
 		dict.Add("ActionPointsRemaining", ActionPointsRemaining);
 		dict.Add("CanUseSpell", CanUseSpell);
 		dict.Add("Type", Type);

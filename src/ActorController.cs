@@ -135,8 +135,8 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
     public void OnAttacked(MapEntity entity, AnimationFinishedCallback onFinished)
     {
         this._targetEntity = entity;
-        this._stateMachine.CurrentState = ActorState.BeingAttacked;
         this._onRecoilFinished = onFinished;
+        this._stateMachine.CurrentState = ActorState.BeingAttacked;
     }
 
     public void Move(List<Map.Cell> path)
@@ -854,9 +854,9 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
 
     public bool CanLandOn(Map.Cell node)
     {
-        // Plains are blocked here for every mover. Water is allowed only for flyers. Inactive
+        // Impassible cells are blocked for every mover. Water is allowed only for flyers. Inactive
         // occupants and the actor itself don't block.
-        return node._terrainType != Map.TerrainType.Plains &&
+        return node._terrainType != Map.TerrainType.Impassible &&
             (node._terrainType != Map.TerrainType.Water || this.Actor.MovementType == Constants.MovementType.Flying) &&
             (node.Entity == null || !node.Entity.IsActive || node.Entity == this.Actor);
     }
@@ -864,7 +864,7 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
     public bool CanPassThrough(Map.Cell node)
     {
         // Same as CanLandOn, but same-faction units can also be passed through.
-        return node._terrainType != Map.TerrainType.Plains &&
+        return node._terrainType != Map.TerrainType.Impassible &&
             (node._terrainType != Map.TerrainType.Water || this.Actor.MovementType == Constants.MovementType.Flying) &&
             (node.Entity == null || !node.Entity.IsActive || node.Entity == this.Actor || (node.Actor != null && node.Actor.FactionType == this.Actor.FactionType));
     }

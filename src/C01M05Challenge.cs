@@ -193,7 +193,7 @@ public class C01M05Challenge : BaseScene
 		if(castDragonFear)
 		{
 			Logger.LogMessage("Casting Dragon Fear spell.", Logger.LogType.Spells);
-			(Dragon as Hero).GetSpell(SpellType.DragonFear).Cast(Enzo, Dragon.CellPosition, 
+			(Dragon as Hero).GetSpell(SpellType.DragonFear).Cast(Dragon, Dragon.CellPosition, 
 				delegate() { castDragonFear = false; ResumeTurn(); });
 		}
 		

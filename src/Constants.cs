@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -168,9 +169,12 @@ public static class Constants
 
 	#region Paths
 	/// <summary>
-	/// The folder that saves and options are written to, without a trailing separator.
+	/// The folder that saves and options are written to, without a trailing separator:
+	/// LocalApplicationData/CompanyName/ProductName.
 	/// </summary>
-	public static string WriteablePath = BuildConfig.UserSavePath.TrimEnd('/', '\\');
+	public static string WriteablePath = Path.Combine(
+		Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+		BuildConfig.CompanyName, BuildConfig.ProductName);
 
 	public const string SaveGameFileExtension = ".sav";
 

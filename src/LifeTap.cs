@@ -49,12 +49,13 @@ internal class LifeTap : CombatSpell
         var actor = caster as Actor;
         if (target != null && actor != null)
         {
-            float drained = target.TakeDamage(Damage, DamageType, true);
+            // The target loses the rounded damage, so the caster gains the same amount.
+            float drained = Mathf.Round(target.TakeDamage(Damage, DamageType, true));
             if (drained > 0)
             {
                 actor.Heal(drained);
                 actor.Controller.CombatText.DisplayDamageText(
-                    string.Format("+{0}", Mathf.RoundToInt(drained)),
+                    string.Format("+{0}", drained),
                     Constants.HudSpellTextColorHealing,
                     Constants.HudSpellTextFloatySize);
             }
