@@ -6,26 +6,13 @@ using UnityEngine;
 /// Console host: does what the engine's player does. It loads the first level, runs frames and
 /// passes on a player's input read from standard input, one command a line.
 /// </summary>
-internal static class Program
+public static class Program
 {
 	public static int Main(string[] args)
 	{
-		string firstLevel = args.Length > 0 ? args[0] : "Intro";
-
-		EnginePlayer.LevelBuilder = name =>
-		{
-			Console.WriteLine("[host] level " + name);
-			Levels.Build(name);
-		};
-
-		// The pointer starts in the middle of the screen, away from the borders that scroll the map.
-		Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
-
 		try
 		{
-			EnginePlayer.LoadLevelNow(firstLevel);
-			// One frame even with no input, so Awake, Start and the first Update have run.
-			RunFrames(1);
+			Start(args.Length > 0 ? args[0] : "Intro");
 		}
 		catch (ArgumentException e)
 		{
@@ -36,25 +23,52 @@ internal static class Program
 		string line;
 		while (!EnginePlayer.QuitRequested && (line = Console.ReadLine()) != null)
 		{
-			line = line.Trim();
-			if (line.Length == 0 || line.StartsWith("#"))
-			{
-				continue;
-			}
-
-			try
-			{
-				RunCommand(line);
-			}
-			catch (Exception e)
-			{
-				Console.WriteLine("[host] " + line + ": " + e.Message);
-			}
+			RunCommand(line);
 		}
 		return 0;
 	}
 
-	private static void RunCommand(string line)
+	/// <summary>
+	/// Loads the first level and runs one frame, even with no input, so Awake, Start and the first
+	/// Update have run.
+	/// </summary>
+	public static void Start(string firstLevel)
+	{
+		EnginePlayer.LevelBuilder = name =>
+		{
+			Console.WriteLine("[host] level " + name);
+			Levels.Build(name);
+		};
+
+		// The pointer starts in the middle of the screen, away from the borders that scroll the map.
+		Input.mousePosition = new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
+
+		EnginePlayer.LoadLevelNow(firstLevel);
+		RunFrames(1);
+	}
+
+	/// <summary>
+	/// Runs one input line; blank lines and # comments do nothing, a bad line prints why.
+	/// </summary>
+	public static void RunCommand(string line)
+	{
+		line = line.Trim();
+		if (line.Length == 0 || line.StartsWith("#"))
+		{
+			return;
+		}
+
+		try
+		{
+			Execute(line);
+		}
+		catch (Exception e)
+		{
+			Console.WriteLine("[host] " + line + ": " + e.Message);
+		}
+	}
+
+	private static void Execute(string line)
 	{
 		int space = line.IndexOf(' ');
 		string command = space < 0 ? line : line.Substring(0, space);

@@ -643,7 +643,7 @@ public class C01M06Challenge : BaseScene
 	
 	protected override void CreateUnits()//===================================
 	{		
-		Hunter = Hero.CreateInstance(Constants.UnitType.Hunter);
+		Hunter = new Cabus();
 		AddActor(Hunter, Constants.FactionType.Decay, 12,2, true);
 		SetReactionRadius(Hunter, 5);
 		

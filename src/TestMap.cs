@@ -440,7 +440,7 @@ public class TestMap : BaseScene
 		AddActor(newActor, Constants.FactionType.Decay, 21, 2, true);
 		SetReactionRadius(newActor, 0);
 
-		newActor = Hero.CreateInstance(Constants.UnitType.Hunter);
+		newActor = new Cabus();
 		AddActor(newActor, Constants.FactionType.Decay, 23, 2, true);
 		SetReactionRadius(newActor, 0);
 
@@ -811,15 +811,15 @@ public class TestMap : BaseScene
 		AddActor(newActor, Constants.FactionType.Decay, 3, 13, true);
 		SetReactionRadius(newActor, 0);
 		
-		newActor = Hero.CreateInstance(Constants.UnitType.Hunter);
+		newActor = new Cabus();
 		AddActor(newActor, Constants.FactionType.Decay, 5, 13, true);
 		SetReactionRadius(newActor, 0);
 		
-		newActor = Hero.CreateInstance(Constants.UnitType.Hunter);
+		newActor = new Cabus();
 		AddActor(newActor, Constants.FactionType.Decay, 6, 13, true);
 		SetReactionRadius(newActor, 0);
 		
-		newActor = Hero.CreateInstance(Constants.UnitType.Hunter);
+		newActor = new Cabus();
 		AddActor(newActor, Constants.FactionType.Decay, 7, 13, true);
 		SetReactionRadius(newActor, 0);
 		

@@ -159,7 +159,8 @@ namespace UnityEngine
 	/// <summary>Holds its material(s) and enabled flag; draws nothing.</summary>
 	public class Renderer : Component
 	{
-		Material[] mMaterials = new Material[0];
+		// Blank art: a renderer starts with a blank material of its own.
+		Material[] mMaterials = { new Material() };
 		bool mInstanced;
 
 		public bool enabled = true;
