@@ -1152,7 +1152,7 @@ public class Actor : MapEntity
             }
 		}
 		
-		if (SquadSize == 2) {
+		else if (SquadSize == 2) {
 			// We're going from three units to two units
 			_squadMembers[0].SetActiveRecursively(true);
 			_squadMembers[1].SetActiveRecursively(true);
@@ -1170,7 +1170,7 @@ public class Actor : MapEntity
             }
 		}
 		
-		if (SquadSize == 1)
+		else if (SquadSize == 1)
         {
 			//unit size is either 1 --> 1 or 3 --> 1 or 2 --> 1
 			_squadMembers[0].SetActiveRecursively(true);
@@ -1189,7 +1189,7 @@ public class Actor : MapEntity
 
 		// At size 0 every remaining member plays Death. c1 then hides all three members, and that
 		// callback is the one that completes the kill sequence.
-		if (SquadSize == 0) {
+		else if (SquadSize == 0) {
 			if (_oldSquadSize == 3) {
                 playSound(DeathSound, true);
 				Controller.PlaySingleAnimation(_squadMembers[2], "Death", null);
@@ -1342,7 +1342,7 @@ public class Actor : MapEntity
     /// <summary>
     /// Each stat setter replaces its accessor with a new one built from the value given. Damage and
     /// defence go back to their base values, so modifiers applied through the accessors are
-    /// discarded. MovementRate is rebuilt from its current IntValue, not from its base value.
+    /// discarded.
     /// </summary>
     public void ResetStats()
     {
@@ -1352,7 +1352,7 @@ public class Actor : MapEntity
         this.PhysicalDefense = PhysicalDefenseAccessor.BaseValue;
         this.MagicalDefense = MagicalDefenseAccessor.BaseValue;
         this.SquadSize = this.MaxSquadSize;
-        this.MovementRate = MovementRateAccessor.IntValue;
+        this.MovementRate = (int)MovementRateAccessor.BaseValue;
         ActionPointsRemaining = 1;
         MovementPointsRemaining = MovementRate;
         SpellEffects.Clear();

@@ -1035,10 +1035,10 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
             spell = null;
         }
 
-        if (spell != null)
+        // weigh the cells we can target; with none worth a cast, nothing is cast
+        var targetCell = spell != null ? FindBestTargetOfSpell(this.Actor, spell) : null;
+        if (targetCell != null)
         {
-            // weigh the cells we can target
-            var targetCell = FindBestTargetOfSpell(this.Actor, spell);
 
             // focus on it
             var cam = MapManager.instance.GetMapCamera();

@@ -337,14 +337,16 @@ public class CombatManager
     }
 
     /// <summary>
-    /// The structures of the unit's side with support fire whose range covers the cell.
+    /// The structures of the unit's side with support fire whose range covers the cell, while
+    /// their defenders stand.
     /// </summary>
     private static List<Structure> Supporters(Actor side, Map.Cell cell)
     {
         List<Structure> supporters = new List<Structure>();
         foreach (Structure structure in MapManager.instance.GetSupportInRange(cell))
         {
-            if (structure.FactionType == side.FactionType && structure.CombatSupport != null)
+            if (structure.FactionType == side.FactionType && structure.CombatSupport != null &&
+                (structure.Defenders == null || structure.Defenders.Hitpoints > 0f))
             {
                 supporters.Add(structure);
             }
@@ -363,12 +365,13 @@ public class CombatManager
     }
 
     /// <summary>
-    /// Records a death for the report at the end of the fight. The defenders of a structure are
-    /// reported through StructuredDefeated instead.
+    /// Records a death for the report at the end of the fight, once per unit: a dead unit that is
+    /// hit again is killed again. The defenders of a structure are reported through
+    /// StructuredDefeated instead.
     /// </summary>
     private void OnCombatantKilled(Actor victim)
     {
-        if (victim.Type == Constants.UnitType.PoiDefender)
+        if (victim.Type == Constants.UnitType.PoiDefender || _deaths.Exists(death => death.Key == victim))
         {
             return;
         }

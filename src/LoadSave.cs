@@ -235,7 +235,7 @@ public class LoadSave : MonoBehaviour
 
         Utility.FindChildObject(newItem, "DateLabel").GetComponent<UILabel>().text = new System.DateTime((long)item.date).ToString();
 
-        newItem.name = this.name;
+        newItem.name = item.name;
 
 
         JSUIEventProxy uiProxy = newItem.AddComponent<JSUIEventProxy>();

@@ -186,6 +186,8 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
         hudView = new MapModeHudView(this, player, !hudInLevel);
         hudView.DialogWindow.Cleared += OnDialogCleared;
         _hudController = new MapModeHudController(this, hudView, player, player);
+        // A fight changes the health the HUD shows.
+        combatManager.CombatEnded += () => hudView.IsDirty = true;
 
         InputManager.Instance.AddDelegate(this);
     }
@@ -376,8 +378,8 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     }
 
     /// <summary>
-    /// True when a fight starts; CombatEnded follows it. Otherwise CombatEnded has already been
-    /// raised.
+    /// True when a fight starts. False when there is nothing to fight (a structure that is taken
+    /// outright is taken now). CombatEnded follows in a later frame either way.
     /// </summary>
     public bool InitiateCombat(Actor attacker, Actor defender)
     {
@@ -443,7 +445,8 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     }
 
     /// <summary>
-    /// oldCell is null when the unit has just been placed.
+    /// oldCell is null when the unit has just been placed. A unit put back by a load does not
+    /// count as moving, but the HUD still checks the forest it lands in.
     /// </summary>
     public void OnActorMoved(Actor actor, Map.Cell oldCell, Map.Cell newCell)
     {
@@ -453,7 +456,7 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
             return;
         }
 
-        if (ActorMoved != null)
+        if (ActorMoved != null && !_isLoadingScene)
         {
             ActorMoved(actor, newCell);
         }
@@ -465,7 +468,7 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
 
     public void OnActorEnteredForest(Actor actor, Map.Cell cell, int forestID)
     {
-        if (ActorEnteredForest != null)
+        if (ActorEnteredForest != null && !_isLoadingScene)
         {
             ActorEnteredForest(actor, cell, forestID);
         }
@@ -1212,6 +1215,7 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
         {
             faction.UpdateForestVisibility();
         }
+        hudView.IsDirty = true;
         if (POISpellsChanged != null)
         {
             POISpellsChanged();
