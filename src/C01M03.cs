@@ -1244,7 +1244,7 @@ public class C01M03 : BaseScene {
     AddActor(fleshHorror08, Constants.FactionType.Decay, 23, 10, false);
     SetReactionRadius(fleshHorror08, 5);
     fleshHorror08.Rotation = -35;
-    fleshHorror08.Tag = "fleshHorror07";
+    fleshHorror08.Tag = "fleshHorror08";
 
     fleshHorror06 = Actor.CreateInstance(Constants.UnitType.FleshHorror);
     AddActor(fleshHorror06, Constants.FactionType.Decay, 7, 2, false);

@@ -11,7 +11,7 @@ internal class Enfeeble : AOESpell
         Description = StringTable.GetString("SPELL.DESCRIPTION.ENFEEBLE");
         Type = SpellType.Enfeeble;
 
-        PhysicalDamagePenalty = 0.4f;
+        PhysicalDamagePenalty = -0.4f;
 
         CastDuration = 3f;
         CooldownTime = 2;

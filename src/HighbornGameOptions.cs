@@ -193,7 +193,7 @@ public class HighbornGameOptions
     {
         var options = GetDefaultOptions();
 
-        var path = string.Format("{0}\\GameOptions.json", Constants.WriteablePath);
+        var path = string.Format("{0}/GameOptions.json", Constants.WriteablePath);
         Logger.Spam("HighbornGameOptions.LoadOptions() Loading options from path {0}", path);
 
         var dictionary = JSSerializationManager.Instance.Load(path);
@@ -293,7 +293,7 @@ public class HighbornGameOptions
     /// </summary>
     private static void SaveOptions()
     {
-        var path = string.Format("{0}\\GameOptions.json", Constants.WriteablePath);
+        var path = string.Format("{0}/GameOptions.json", Constants.WriteablePath);
 
         var dictionary = new Dictionary<string, object>();
         dictionary.Add("Video_DisplayResolution_width", CurrentOptions.ScreenResolution.width);

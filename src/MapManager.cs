@@ -182,14 +182,22 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
             Forests[forest] = false;
         }
 
-        bool hudInLevel = GameObject.Find("PlayerSelectionPanel") != null;
-        hudView = new MapModeHudView(this, player, !hudInLevel);
+        InputManager.Instance.AddDelegate(this);
+
+        // A level that holds its own HUD (the HUD development level) has its script for the HUD's
+        // model: no mission runs there, and the camera, which pans by the mission HUD's hotkey
+        // state, stays where it is.
+        if (GameObject.Find("PlayerSelectionPanel") != null)
+        {
+            _mapCamera.enabled = false;
+            return;
+        }
+
+        hudView = new MapModeHudView(this, player, true);
         hudView.DialogWindow.Cleared += OnDialogCleared;
         _hudController = new MapModeHudController(this, hudView, player, player);
         // A fight changes the health the HUD shows.
         combatManager.CombatEnded += () => hudView.IsDirty = true;
-
-        InputManager.Instance.AddDelegate(this);
     }
 
     /// <summary>
@@ -198,21 +206,37 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     /// </summary>
     void Update()
     {
+        if (hudView == null)
+        {
+            return;
+        }
+
         if (!_turnInProgress)
         {
             _turnInProgress = true;
             BeginTurn(CurrentFaction);
         }
 
-        hudView.Tick();
-
-        // A paused combat also holds the sides' actions.
-        if (!combatManager.IsPaused)
+        // A running or paused fight holds the sides' actions: the computer's next unit waits for
+        // the fight its last unit started, and its turn does not end before that fight does.
+        if (!combatManager.IsPaused && !combatManager.IsFighting)
         {
             CurrentFaction.Tick();
         }
 
         SpellCastController.Instance.Update();
+    }
+
+    /// <summary>
+    /// The HUD shows the frame as it is drawn: after every script's Update, the clicks of this
+    /// frame included.
+    /// </summary>
+    void LateUpdate()
+    {
+        if (hudView != null)
+        {
+            hudView.Tick();
+        }
     }
 
     void OnDestroy()
@@ -463,6 +487,13 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
         if (CheckForestLanding != null)
         {
             CheckForestLanding(actor, oldCell, newCell);
+        }
+
+        // A unit sets its cell once, where its move ends: an undo point. UndoManager keeps only
+        // the player's, outside loading.
+        if (Scene != null)
+        {
+            UndoManager.Instance.Save();
         }
     }
 

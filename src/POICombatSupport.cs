@@ -18,20 +18,10 @@ public class POICombatSupport
 	/// <summary>
 	/// Each structure gets its own spell, so two structures can support the same combat.
 	/// </summary>
-	private POICombatSupport(Constants.PoiCombatSupportType type, CombatSupportSpell spell)
+	private POICombatSupport(CombatSupportSpell spell)
 	{
-		Type = type;
 		_spell = spell;
 	}
-	#endregion
-
-	#region Properties
-	public Constants.PoiCombatSupportType Type { get; private set; }
-	/// <summary>
-	/// The damage one volley deals to the unit hit, before its defences
-	/// </summary>
-	public float Damage { get { return _spell.Damage; } }
-	public Constants.DamageType DamageType { get { return _spell.DamageType; } }
 	#endregion
 
 	#region Methods
@@ -57,9 +47,9 @@ public class POICombatSupport
 		switch (type)
 		{
 			case Constants.PoiCombatSupportType.Archers:
-				return new POICombatSupport(type, new SupportArrows());
+				return new POICombatSupport(new SupportArrows());
 			case Constants.PoiCombatSupportType.Firestorm:
-				return new POICombatSupport(type, new SupportFireStorm());
+				return new POICombatSupport(new SupportFireStorm());
 			default:
 				return null;
 		}

@@ -23,8 +23,9 @@ public class Pathfinder<T> where T : PathNode
 
 	/// <summary>
 	/// Cheapest path for the agent from start to goal, both included, or null when there is none.
-	/// Entering a node costs agent.NodeCost; the nodes on the way must pass agent.CanPassThrough,
-	/// the goal agent.CanLandOn.
+	/// Entering a node costs agent.NodeCost; the nodes on the way must pass agent.CanPassThrough.
+	/// The goal may be taken (the AI is sent to the cells of towns and ports, and a unit moved onto
+	/// a taken cell lands on the nearest open one).
 	/// </summary>
 	public List<T> FindPath(IPathAgent<T> agent, T start, T goal)
 	{
@@ -42,7 +43,7 @@ public class Pathfinder<T> where T : PathNode
 		{
 			return null;
 		}
-		if (start != goal && !agent.CanLandOn(goal))
+		if (start != goal && limitToMovementPoints && !agent.CanLandOn(goal))
 		{
 			return null;
 		}

@@ -3,12 +3,14 @@ using System;
 
 namespace UnityEngine
 {
-	/// <summary>Fixed 1/30 s frames.</summary>
+	/// <summary>Fixed 1/30 s frames, summed in double so that 30 frames make a whole second.</summary>
 	public static class Time
 	{
-		public static float time { get; private set; }
-		public static float timeSinceLevelLoad { get; internal set; }
-		public static float realtimeSinceStartup { get; private set; }
+		static double sTime, sSinceLoad, sReal;
+
+		public static float time { get { return (float)sTime; } }
+		public static float timeSinceLevelLoad { get { return (float)sSinceLoad; } internal set { sSinceLoad = value; } }
+		public static float realtimeSinceStartup { get { return (float)sReal; } }
 		public static int frameCount { get { return EnginePlayer.Frame; } }
 		public static float timeScale { get; set; } = 1f;
 		public static float deltaTime { get { return (1f / 30f) * timeScale; } }
@@ -16,16 +18,16 @@ namespace UnityEngine
 
 		internal static void Advance(float frameTime)
 		{
-			time += frameTime * timeScale;
-			timeSinceLevelLoad += frameTime * timeScale;
-			realtimeSinceStartup += frameTime;
+			sTime += frameTime * timeScale;
+			sSinceLoad += frameTime * timeScale;
+			sReal += frameTime;
 		}
 
 		internal static void Reset()
 		{
-			time = 0f;
-			timeSinceLevelLoad = 0f;
-			realtimeSinceStartup = 0f;
+			sTime = 0;
+			sSinceLoad = 0;
+			sReal = 0;
 			timeScale = 1f;
 		}
 	}

@@ -266,7 +266,8 @@ namespace UnityEngine
 
 	public class Projector : Behaviour
 	{
-		public Material material;
+		// Blank art: a projector starts with a blank material, as a renderer does.
+		public Material material = new Material();
 		public bool orthographic;
 		/// <summary>Size of the orthographic projection (the game spells it with a capital G).</summary>
 		public float orthoGraphicSize = 10f;

@@ -1,0 +1,143 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class SavingTests
+{
+	static Actor Unit(int x, int y) { return Play.Manager.GetActorOnCell(Play.Cell(x, y)); }
+
+	static string[] Saves() { return JSSerializationManager.Instance.SaveGameFiles.Keys.ToArray(); }
+
+	static void ReadDialog()
+	{
+		for (int i = 0; i < 30 && Play.Shows("DialogText"); i++)
+			Play.Do("click BackgroundShade", "frames 10");
+	}
+
+	[Fact]
+	public void OptionsChangedInTheWindowSurviveARestart()
+	{
+		string folder = Play.NewFolder();
+		Play.Start("MainMenu", folder);
+		Play.Do("click 4.buttonOptions");
+		Assert.True(Play.Shows("Shadows: On"));
+		Play.Do("click ShadowsButton", "click ScrollingTextButton", "click OptionsCloseButton");
+
+		Play.Start("MainMenu", folder);
+		Play.Do("click 4.buttonOptions");
+		Assert.True(Play.Shows("Shadows: Off"));
+		Assert.True(Play.Shows("Scrolling Text: Off"));
+		Assert.False(HighbornGameOptions.CurrentOptions.AreShadowsEnabled);
+	}
+
+	[Fact]
+	public void AGameSavedOnTestMapAfterAMoveLoadsWithTheUnitMovedOnTheSameTurn()
+	{
+		string folder = Play.NewFolder();
+		Play.Start("TestMap", folder);
+		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "button QuickSave");
+		Assert.Single(Saves());
+
+		Play.Start("MainMenu", folder);
+		Play.Do("click 1.buttonContinue", "frames 300");
+		Assert.Equal("TestMap", Application.loadedLevelName);
+		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
+		Assert.Null(Unit(17, 21));
+		Assert.Equal(4, Unit(17, 20).MovementPointsRemaining);
+		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
+		Assert.Equal(1, Play.Manager.PlayerFaction.Turn);
+	}
+
+	[Fact]
+	public void QuickloadGoesBackToTheQuicksaveWhichIsRefusedWhileAUnitMoves()
+	{
+		Play.Start("TestMap");
+		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "button QuickSave");
+		Play.Do("rightcell 16 20", "button QuickSave");
+		Assert.Contains("Quick save refused now.", Play.Output);
+		Assert.Single(Saves());
+
+		Play.Do("frames 60");
+		Assert.Equal(Constants.UnitType.Knight, Unit(16, 20).Type);
+		Play.Do("button QuickLoad", "frames 30");
+		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
+		Assert.Null(Unit(16, 20));
+	}
+
+	[Fact]
+	public void ASaveDeletedFromTheWindowIsGoneFromTheList()
+	{
+		Play.Start("C01M01");
+		Play.Do("frames 30", "button LoadSave", "click SaveButton", "frames 2", "button LoadSave");
+		// Newest first: the new slot (dated now) above the save.
+		var rows = Play.Screen().Where(line => line.Contains("DescriptionLabel")).ToList();
+		Assert.Equal(2, rows.Count);
+		Assert.EndsWith("ItemGrid/New Save 2/DescriptionLabel: Mission 1 - New Save 2", rows[0]);
+		Assert.EndsWith("ItemGrid/Save 1/DescriptionLabel: Mission 1 - Save 1", rows[1]);
+
+		// Saving over a save asks first, then keeps its one file.
+		Play.Do("click Save 1", "click SaveButton");
+		Assert.True(Play.Shows("Message: Overwrite save file \"Save 1\"?"));
+		Play.Do("click YesButton", "frames 2", "button LoadSave");
+		Assert.Single(Saves());
+
+		Play.Do("click Save 1", "click DeleteButton", "click YesButton");
+		Assert.False(Play.Shows("ItemGrid/Save 1"));
+		Assert.Empty(Saves());
+		Play.Do("click CloseButton", "button LoadSave");
+		Assert.False(Play.Shows("ItemGrid/Save 1"));
+	}
+
+	[Fact]
+	public void UndoPutsTheLastMovedUnitBackOnce()
+	{
+		Play.Start("TestMap");
+		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "cell 1 19", "rightcell 1 18", "frames 60");
+		Play.Do("button UndoButton");
+		Assert.Equal(Constants.UnitType.Militia, Unit(1, 19).Type);
+		Assert.Equal(5, Unit(1, 19).MovementPointsRemaining);
+		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
+
+		// One undo until the next move.
+		Play.Do("button UndoButton");
+		Assert.Equal(Constants.UnitType.Militia, Unit(1, 19).Type);
+	}
+
+	/// <summary>
+	/// The level's testing units (the map picker's flag) put a war machine by each town and two by
+	/// the Minotaur's spawn, so three captures and one kill win C01M01.
+	/// </summary>
+	[Fact]
+	public void WinningAMissionRecordsTheWinUnlocksTheNextAndItsAchievement()
+	{
+		string folder = Play.NewFolder();
+		MapPickerFlags.UseTestingUnits = true;
+		try
+		{
+			Play.Start("C01M01", folder);
+			Play.Frames(30);
+			ReadDialog();
+			Play.Do("cell 4 11", "rightcell 4 12", "frames 300");
+			ReadDialog();
+			Play.Do("cell 8 7", "rightcell 7 7", "frames 300");
+			ReadDialog();
+			Play.Do("cell 11 5", "rightcell 12 5", "frames 600");
+			ReadDialog();
+			Play.Do("cell 11 10", "rightcell 11 11", "frames 60", "rightcell 11 12", "frames 300");
+			ReadDialog();
+		}
+		finally
+		{
+			MapPickerFlags.UseTestingUnits = false;
+		}
+
+		Assert.True(Play.Shows("MissionEndPanel(Clone)/TextSprite: ui_hb_wins_text"));
+		Assert.Contains("Achievement CHEEVO_COMPLETED_C01M01 unlocked", Play.Output);
+		Assert.IsType<PlayerServices_Steam>(PlayerServices.Instance);
+
+		Play.Restart(folder);
+		Assert.True(HighbornGameOptions.CurrentOptions.MissionWins["C01M01"]);
+		Assert.True(HighbornGameOptions.CurrentOptions.MissionUnlocks["C01M02"]);
+		Assert.False(HighbornGameOptions.CurrentOptions.MissionUnlocks["C01M03"]);
+	}
+}

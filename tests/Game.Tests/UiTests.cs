@@ -1,0 +1,67 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class UiTests
+{
+	[Fact]
+	public void AClickRaisesTheProxysClickUnlessTheValidatorRefusesIt()
+	{
+		Play.Start("Intro");
+		Play.Frames(1);
+		GameObject newCampaign = GameObject.Find("2.buttonNewCampaign");
+
+		JSUIEventProxy.GlobalInteractionValidator = go => go != newCampaign;
+		Play.Do("click 2.buttonNewCampaign");
+		Assert.False(Play.Shows("MissionPicker(Clone)/Title: New Campaign"));
+
+		JSUIEventProxy.GlobalInteractionValidator = go => true;
+		Play.Do("click 2.buttonNewCampaign");
+		Assert.True(Play.Shows("MissionPicker(Clone)/Title: New Campaign"));
+	}
+
+	[Fact]
+	public void ADisabledButtonShowsItsDisabledColourAndTakesNoClick()
+	{
+		string saves = Play.NewFolder();
+		Play.Start("C01M02", saves);
+		Play.Do("frames 5", "button LoadSave", "frames 2");
+
+		// The window opens on its new-save slot: nothing to load, so Load is disabled.
+		Assert.False(GameObject.Find("LoadButton").GetComponent<UIButton>().isEnabled);
+
+		UIButton save = GameObject.Find("SaveButton").GetComponent<UIButton>();
+		UILabel label = save.GetComponentInChildren<UILabel>();
+		save.disabledColor = Color.red;
+		save.isEnabled = false;
+		Play.Do("frames 10");
+		Assert.Equal(Color.red, label.color);
+		Play.Do("click SaveButton", "frames 2");
+		Assert.Empty(Directory.GetFiles(saves, "*.sav"));
+
+		// Enabled again, it takes its own colour back, and its click (the proxy's MouseUp) saves.
+		save.isEnabled = true;
+		Play.Do("frames 10");
+		Assert.Equal(Color.white, label.color);
+		Play.Do("click SaveButton", "frames 2");
+		Assert.Single(Directory.GetFiles(saves, "*.sav"));
+	}
+
+	[Fact]
+	public void ChoosingALanguageInTheLanguagePopupSwitchesTheLanguage()
+	{
+		// No view of the game holds a language popup: it is built here as the component requires.
+		Play.Start("Intro");
+		Localization localization = Localization.instance;
+		localization.languages = new[] { localization.languages[0], new TextAsset { name = "Test" } };
+		GameObject popup = new GameObject("LanguagePopup");
+		popup.AddComponent<LanguageSelection>();
+		Play.Frames(1);
+
+		UIPopupList list = popup.GetComponent<UIPopupList>();
+		Assert.Equal(new[] { "English", "Test" }, list.items);
+		Assert.Equal("English", list.selection);
+		list.selection = "Test";
+		Assert.Equal("Test", localization.currentLanguage);
+	}
+}
