@@ -7,7 +7,14 @@ using UnityEngine;
 /// </summary>
 internal class Freeze : AOESpell, IParalyzingSpell
 {
-    public Freeze()
+    public Freeze() : this(false)
+    {
+    }
+
+    /// <summary>
+    /// Petrifying Gaze holds its victims the same way, cast where its caster stands.
+    /// </summary>
+    protected Freeze(bool isInstant) : base(isInstant)
     {
         IsHeroSpell = false;
         Name = StringTable.GetString("SPELL.NAME.FREEZE");
