@@ -9,8 +9,6 @@ using Xunit;
 /// </summary>
 public class CoreRulesTests
 {
-	static Actor UnitAt(int x, int y) { return Play.Manager.GetActorOnCell(Play.Cell(x, y)); }
-
 	/// <summary>
 	/// C01M03 with its opening dialog clicked through.
 	/// </summary>
@@ -44,7 +42,7 @@ public class CoreRulesTests
 	{
 		Play.Start("TestMap");
 		Play.Frames(30);
-		Actor knight = UnitAt(17, 21);
+		Actor knight = Play.UnitAt(17, 21);
 		Wall((17, 22));
 
 		List<Map.Cell> path = Map.instance.pathfinder.FindPath(knight.Controller, knight.CellPosition, Play.Cell(16, 23));
@@ -71,7 +69,7 @@ public class CoreRulesTests
 		Play.Frames(30);
 		foreach (Map.Cell cell in Map.instance.Cells)
 			cell._terrainType = Map.TerrainType.Forest;
-		Actor knight = UnitAt(17, 21);
+		Actor knight = Play.UnitAt(17, 21);
 		Assert.Equal(5, knight.MovementPointsRemaining);
 
 		Play.Do("cell 17 21", "frames 30");
@@ -89,11 +87,11 @@ public class CoreRulesTests
 		Play.Start("TestMap");
 		Play.Frames(30);
 		Wall((18, 20), (18, 22), (19, 20));
-		Actor mage = UnitAt(21, 21);
+		Actor mage = Play.UnitAt(21, 21);
 
 		mage.CellPosition = Play.Cell(18, 21);
 		Assert.Same(Play.Cell(19, 22), mage.CellPosition);
-		Assert.Same(mage, UnitAt(19, 22));
+		Assert.Same(mage, Play.UnitAt(19, 22));
 	}
 
 	// The Paladin's blessing from the HUD: its cast machine goes through every state once, and
@@ -103,7 +101,7 @@ public class CoreRulesTests
 	{
 		Play.Start("TestMap");
 		Play.Frames(30);
-		Hero paladin = (Hero)UnitAt(9, 19);
+		Hero paladin = (Hero)Play.UnitAt(9, 19);
 		Spell blessing = paladin.Spells[0];
 		var states = new List<Spell.CastState>();
 		foreach (Spell.CastState state in new[] { Spell.CastState.Charge, Spell.CastState.Release, Spell.CastState.Travel, Spell.CastState.Hit, Spell.CastState.PostHit, Spell.CastState.Finished })
@@ -115,7 +113,7 @@ public class CoreRulesTests
 		Assert.Equal(new[] { Spell.CastState.Charge, Spell.CastState.Release, Spell.CastState.Travel, Spell.CastState.Hit, Spell.CastState.PostHit, Spell.CastState.Finished }, states);
 		Assert.Equal(1, finished);
 		Assert.Equal(Spell.CastState.Idle, blessing.CastingStateMachine.CurrentState);
-		Assert.Contains(blessing, UnitAt(10, 19).SpellEffects);
+		Assert.Contains(blessing, Play.UnitAt(10, 19).SpellEffects);
 	}
 
 	// Game time runs 1/30 s a frame: actions run once their delay has passed, equal delays in the
@@ -166,7 +164,7 @@ public class CoreRulesTests
 	public void ArmedFirespoutBurnsTheUnitsAroundIt()
 	{
 		StartSwampMission();
-		Actor archie = UnitAt(2, 10), trillian = UnitAt(2, 9);
+		Actor archie = Play.UnitAt(2, 10), trillian = Play.UnitAt(2, 9);
 		Firespout spout = (Firespout)Play.Cell(6, 8).POI;
 		Assert.False(spout.Armed);
 
@@ -185,9 +183,9 @@ public class CoreRulesTests
 	public void IdolRaisesAStatAndSurvivesASavedGame()
 	{
 		StartSwampMission();
-		Actor archie = UnitAt(2, 10);
+		Actor archie = Play.UnitAt(2, 10);
 		float defense = archie.PhysicalDefense;
-		UnitAt(2, 9).CellPosition = Play.Cell(1, 7);
+		Play.UnitAt(2, 9).CellPosition = Play.Cell(1, 7);
 
 		Play.Do("cell 1 7", "frames 5", "rightcell 0 7", "frames 60");
 		Faction highborn = Play.Manager.GetFaction(Constants.FactionType.Highborn);
@@ -212,7 +210,7 @@ public class CoreRulesTests
 		Play.Start("TestMap");
 		Play.Frames(30);
 		Faction decay = Play.Manager.GetFaction(Constants.FactionType.Decay);
-		Actor skeleton = UnitAt(15, 4), monk = UnitAt(11, 4), minotaur = UnitAt(9, 4);
+		Actor skeleton = Play.UnitAt(15, 4), monk = Play.UnitAt(11, 4), minotaur = Play.UnitAt(9, 4);
 		AIAgent skeletonAI = (AIAgent)skeleton.Controller, monkAI = (AIAgent)monk.Controller;
 
 		Assert.DoesNotContain("Considering interruption", LogOf(() => skeletonAI.Think(decay)));

@@ -36,22 +36,6 @@ public class MissionTestsB
 		return shown;
 	}
 
-	/// <summary>
-	/// Ends the player's turn and plays the Decay turn out, moving its dialogs on.
-	/// </summary>
-	static void EndTurn()
-	{
-		Play.Do("click EndTurnButton");
-		for (int i = 0; i < 400 && Play.Manager.CurrentFaction != Play.Manager.PlayerFaction; i++)
-		{
-			Play.Frames(50);
-			if (DialogShown)
-			{
-				Play.Do("click BackgroundShade");
-			}
-		}
-	}
-
 	static Actor Unit(Constants.UnitType type)
 	{
 		return Play.Manager.PlayerFaction.Actors.First(a => a.IsActive && a.Type == type);
@@ -125,7 +109,7 @@ public class MissionTestsB
 			Assert.Contains(dialog, line => line.EndsWith("/DialogText: " + opening));
 		}
 
-		EndTurn();
+		Play.EndTurn();
 		Assert.Contains("Decay begins turn 1.", Play.Output);
 		Assert.Contains("Decay ends turn 1.", Play.Output);
 		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
@@ -164,7 +148,7 @@ public class MissionTestsB
 	public void CombatTestPairsEachFightInTheFirstDecayTurn()
 	{
 		Play.Start("CombatTest");
-		EndTurn();
+		Play.EndTurn();
 		string decayTurn = Play.Output.Substring(Play.Output.IndexOf("Decay begins turn 1."));
 		Assert.Contains("[Combat] Decay Knights (0, 0) attacks Highborn Knights (1, 0).", decayTurn);
 		Assert.Contains("[Combat] Decay Keep (6, 0) fires Arrows at (7, 1).", decayTurn);

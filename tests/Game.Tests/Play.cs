@@ -80,4 +80,30 @@ public static class Play
 	public static Map.Cell Cell(int x, int y) { return Map.instance.GetCell(x, y); }
 
 	public static MapManager Manager { get { return MapManager.instance; } }
+
+	public static Actor UnitAt(int x, int y) { return Cell(x, y).Actor; }
+
+	/// <summary>
+	/// Clicks through every dialog line that comes up, as a player reads it.
+	/// </summary>
+	public static void ReadDialog()
+	{
+		Frames(60);
+		for (int i = 0; i < 30 && Shows("DialogPanel/DialogText: "); i++)
+			Do("click BackgroundShade", "frames 60");
+	}
+
+	/// <summary>
+	/// Ends the player's turn and plays the Decay turn out, moving its dialogs on.
+	/// </summary>
+	public static void EndTurn()
+	{
+		Do("click EndTurnButton");
+		for (int i = 0; i < 400 && Manager.CurrentFaction != Manager.PlayerFaction; i++)
+		{
+			Frames(50);
+			if (GameObject.Find("BackgroundShade") != null)
+				Do("click BackgroundShade");
+		}
+	}
 }

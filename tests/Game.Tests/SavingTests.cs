@@ -4,15 +4,7 @@ using Xunit;
 
 public class SavingTests
 {
-	static Actor Unit(int x, int y) { return Play.Manager.GetActorOnCell(Play.Cell(x, y)); }
-
 	static string[] Saves() { return JSSerializationManager.Instance.SaveGameFiles.Keys.ToArray(); }
-
-	static void ReadDialog()
-	{
-		for (int i = 0; i < 30 && Play.Shows("DialogText"); i++)
-			Play.Do("click BackgroundShade", "frames 10");
-	}
 
 	[Fact]
 	public void OptionsChangedInTheWindowSurviveARestart()
@@ -41,9 +33,9 @@ public class SavingTests
 		Play.Start("MainMenu", folder);
 		Play.Do("click 1.buttonContinue", "frames 300");
 		Assert.Equal("TestMap", Application.loadedLevelName);
-		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
-		Assert.Null(Unit(17, 21));
-		Assert.Equal(4, Unit(17, 20).MovementPointsRemaining);
+		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
+		Assert.Null(Play.UnitAt(17, 21));
+		Assert.Equal(4, Play.UnitAt(17, 20).MovementPointsRemaining);
 		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
 		Assert.Equal(1, Play.Manager.PlayerFaction.Turn);
 	}
@@ -58,10 +50,10 @@ public class SavingTests
 		Assert.Single(Saves());
 
 		Play.Do("frames 60");
-		Assert.Equal(Constants.UnitType.Knight, Unit(16, 20).Type);
+		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(16, 20).Type);
 		Play.Do("button QuickLoad", "frames 30");
-		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
-		Assert.Null(Unit(16, 20));
+		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
+		Assert.Null(Play.UnitAt(16, 20));
 	}
 
 	[Fact]
@@ -94,13 +86,13 @@ public class SavingTests
 		Play.Start("TestMap");
 		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "cell 1 19", "rightcell 1 18", "frames 60");
 		Play.Do("button UndoButton");
-		Assert.Equal(Constants.UnitType.Militia, Unit(1, 19).Type);
-		Assert.Equal(5, Unit(1, 19).MovementPointsRemaining);
-		Assert.Equal(Constants.UnitType.Knight, Unit(17, 20).Type);
+		Assert.Equal(Constants.UnitType.Militia, Play.UnitAt(1, 19).Type);
+		Assert.Equal(5, Play.UnitAt(1, 19).MovementPointsRemaining);
+		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
 
 		// One undo until the next move.
 		Play.Do("button UndoButton");
-		Assert.Equal(Constants.UnitType.Militia, Unit(1, 19).Type);
+		Assert.Equal(Constants.UnitType.Militia, Play.UnitAt(1, 19).Type);
 	}
 
 	/// <summary>
@@ -116,15 +108,15 @@ public class SavingTests
 		{
 			Play.Start("C01M01", folder);
 			Play.Frames(30);
-			ReadDialog();
+			Play.ReadDialog();
 			Play.Do("cell 4 11", "rightcell 4 12", "frames 300");
-			ReadDialog();
+			Play.ReadDialog();
 			Play.Do("cell 8 7", "rightcell 7 7", "frames 300");
-			ReadDialog();
+			Play.ReadDialog();
 			Play.Do("cell 11 5", "rightcell 12 5", "frames 600");
-			ReadDialog();
+			Play.ReadDialog();
 			Play.Do("cell 11 10", "rightcell 11 11", "frames 60", "rightcell 11 12", "frames 300");
-			ReadDialog();
+			Play.ReadDialog();
 		}
 		finally
 		{

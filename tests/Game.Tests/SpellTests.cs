@@ -10,28 +10,14 @@ using Xunit;
 /// </summary>
 public class SpellTests
 {
-	static Actor At(int x, int y) { return Play.Cell(x, y).Actor; }
-
 	/// <summary>
 	/// Selects the mage the way a player reaches him, which also brings the camera to him.
 	/// </summary>
 	static void SelectTheMage()
 	{
-		for (int i = 0; i < 60 && Play.Manager.FriendlySelection != At(17, 6); i++)
+		for (int i = 0; i < 60 && Play.Manager.FriendlySelection != Play.UnitAt(17, 6); i++)
 			Play.Do("button NextUnit", "frames 30");
-		Assert.Same(At(17, 6), Play.Manager.FriendlySelection);
-	}
-
-	/// <summary>
-	/// Ends the player's turn and plays until the Decay hand it back.
-	/// </summary>
-	static void EndRound()
-	{
-		int turn = Play.Manager.PlayerFaction.Turn;
-		Play.Do("click EndTurnButton");
-		for (int i = 0; i < 100 && Play.Manager.PlayerFaction.Turn == turn; i++)
-			Play.Frames(100);
-		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
+		Assert.Same(Play.UnitAt(17, 6), Play.Manager.FriendlySelection);
 	}
 
 	public static IEnumerable<object[]> AllTypes()
@@ -46,7 +32,7 @@ public class SpellTests
 	public void EverySpellTypeCastsToFinishedWithItsEffect(SpellType type)
 	{
 		Play.Start("TestMap");
-		Actor mage = At(17, 6), enemy = At(17, 4), friend = At(19, 6);
+		Actor mage = Play.UnitAt(17, 6), enemy = Play.UnitAt(17, 4), friend = Play.UnitAt(19, 6);
 		mage.Hitpoints = mage.MaxHitpoints / 2;
 		float mageHp = mage.Hitpoints, mageMin = mage.MinDamage, mageMax = mage.MaxDamage;
 		float mageDefense = mage.PhysicalDefense, mageMagicDefense = mage.MagicalDefense;
@@ -168,7 +154,7 @@ public class SpellTests
 	public void ThePlayerCastsFactionSpellsFromTheTrayAndHeroSpellsFromTheHeroButtons()
 	{
 		Play.Start("TestMap");
-		Actor sorceresses = At(17, 4), skeletons = At(15, 4), tesla = At(19, 4);
+		Actor sorceresses = Play.UnitAt(17, 4), skeletons = Play.UnitAt(15, 4), tesla = Play.UnitAt(19, 4);
 		int skeletonsMove = skeletons.MovementRate;
 		float sorceressesHp = sorceresses.Hitpoints;
 
@@ -193,7 +179,7 @@ public class SpellTests
 	public void ASpellOnCooldownCannotBeCastAndCoolsDownATurnARound()
 	{
 		Play.Start("TestMap");
-		Actor skeletalMages = At(13, 4);
+		Actor skeletalMages = Play.UnitAt(13, 4);
 		int move = skeletalMages.MovementRate;
 		SelectTheMage();
 
@@ -204,7 +190,7 @@ public class SpellTests
 		Assert.Equal(move, skeletalMages.MovementRate);
 		Assert.NotEqual(LocalFactionState.SpellAOESelection, ((LocalFaction)Play.Manager.PlayerFaction).CurrentState);
 
-		EndRound();
+		Play.EndTurn();
 		SelectTheMage();
 		Assert.True(Play.Shows("HeroSpell2/CooldownLabel: 2"));
 	}
@@ -213,7 +199,7 @@ public class SpellTests
 	public void ATargetOutOfRangeIsRefused()
 	{
 		Play.Start("TestMap");
-		Spell chillOut = ((Hero)At(17, 6)).GetSpell(SpellType.ChillOut);
+		Spell chillOut = ((Hero)Play.UnitAt(17, 6)).GetSpell(SpellType.ChillOut);
 		SelectTheMage();
 
 		// A spell's own range, and a strike's: the mage's attack range.
@@ -224,14 +210,14 @@ public class SpellTests
 		Play.Do("rightcell 23 10", "frames 40", "click Spell01", "frames 5", "cell 17 2", "frames 2");
 		Assert.True(Play.Shows(StringTable.GetString("UI.OUT_OF_RANGE")));
 		Assert.True(Spell.CreateInstance(SpellType.Lightning).IsReady);
-		Assert.Equal(At(17, 2).MaxHitpoints, At(17, 2).Hitpoints);
+		Assert.Equal(Play.UnitAt(17, 2).MaxHitpoints, Play.UnitAt(17, 2).Hitpoints);
 	}
 
 	[Fact]
 	public void EffectsLastThroughTheEnemyTurnThenEndAndAreUndone()
 	{
 		Play.Start("TestMap");
-		Actor skeletons = At(15, 4), tesla = At(19, 4);
+		Actor skeletons = Play.UnitAt(15, 4), tesla = Play.UnitAt(19, 4);
 		int move = skeletons.MovementRate;
 		Play.Manager.Scene.AddSpell(Constants.FactionType.Highborn, SpellType.Freeze);
 		SelectTheMage();
@@ -245,7 +231,7 @@ public class SpellTests
 		Assert.Equal(0, tesla.ActionPointsRemaining);
 		Assert.True(skeletons.MovementRate < move);
 
-		EndRound();
+		Play.EndTurn();
 		Assert.False(tesla.Controller.IsParalyzed);
 		Assert.Empty(tesla.SpellEffects);
 		Assert.Equal(move, skeletons.MovementRate);
@@ -261,9 +247,9 @@ public class SpellTests
 
 		// As missions do: a spell given to the side, and units that react to the player's.
 		Play.Manager.Scene.AddSpell(Constants.FactionType.Decay, SpellType.Freeze);
-		Play.Manager.Scene.SetReactionRadius(At(17, 4), 8);
-		Play.Manager.Scene.SetReactionRadius(At(1, 6), 8);
-		EndRound();
+		Play.Manager.Scene.SetReactionRadius(Play.UnitAt(17, 4), 8);
+		Play.Manager.Scene.SetReactionRadius(Play.UnitAt(1, 6), 8);
+		Play.EndTurn();
 
 		// A strike first (Lightning, from the Decay's monoliths), then the other spells.
 		Assert.Contains("Lightning by Decay", casts);
@@ -275,18 +261,18 @@ public class SpellTests
 	public void ASpellSavedMidDurationComesBackWithIt()
 	{
 		Play.Start("TestMap");
-		int move = At(15, 4).MovementRate;
+		int move = Play.UnitAt(15, 4).MovementRate;
 		SelectTheMage();
 		Play.Do("click HeroSpell2", "frames 5", "cell 15 4", "frames 200");
 
 		Play.Do("button QuickSave", "frames 5", "button QuickLoad", "frames 60");
-		Actor skeletons = At(15, 4);
-		Spell chillOut = ((Hero)At(17, 6)).GetSpell(SpellType.ChillOut);
+		Actor skeletons = Play.UnitAt(15, 4);
+		Spell chillOut = ((Hero)Play.UnitAt(17, 6)).GetSpell(SpellType.ChillOut);
 		Assert.True(skeletons.MovementRate < move);
 		Assert.Equal(1, chillOut.DurationRemaining);
 		Assert.Equal(3, chillOut.CooldownTimeRemaining);
 
-		EndRound();
+		Play.EndTurn();
 		Assert.Equal(move, skeletons.MovementRate);
 	}
 }

@@ -7,21 +7,7 @@ using Xunit;
 /// </summary>
 public class TurnTests
 {
-	static Actor At(int x, int y) { return Play.Cell(x, y).Actor; }
-
 	const string DialogText = "DialogPanel/DialogText: ";
-
-	/// <summary>
-	/// Clicks through every dialog line that comes up, as a player reads it.
-	/// </summary>
-	static void ReadDialog()
-	{
-		Play.Frames(60);
-		for (int i = 0; i < 30 && Play.Shows(DialogText); i++)
-		{
-			Play.Do("click BackgroundShade", "frames 60");
-		}
-	}
 
 	/// <summary>
 	/// C01M03Challenge is won when its bog beast dies and lost when Archie does. The beast is set
@@ -38,7 +24,7 @@ public class TurnTests
 		Play.Do("frames 60", "cell " + archie.CellPosition.x + " " + archie.CellPosition.y,
 			"rightcell " + beast.CellPosition.x + " " + beast.CellPosition.y);
 		Settle();
-		ReadDialog();
+		Play.ReadDialog();
 	}
 
 	/// <summary>
@@ -53,18 +39,6 @@ public class TurnTests
 		}
 	}
 
-	/// <summary>
-	/// Ends the player's turn and runs frames until the Decay hands it back.
-	/// </summary>
-	static void EndTheTurn()
-	{
-		Play.Do("click EndTurnButton");
-		for (int i = 0; i < 300 && Play.Manager.PlayerFaction.Turn < 2; i++)
-		{
-			Play.Frames(30);
-		}
-	}
-
 	static LocalFactionState PlayerState { get { return ((LocalFaction)Play.Manager.PlayerFaction).CurrentState; } }
 
 	[Fact]
@@ -72,9 +46,9 @@ public class TurnTests
 	{
 		Play.Start("TestMap");
 
-		Assert.Equal(Constants.UnitType.Archer, At(1, 21).Type);
-		Assert.Equal(Constants.FactionType.Highborn, At(1, 21).FactionType);
-		Assert.Equal(Constants.FactionType.Decay, At(1, 2).FactionType);
+		Assert.Equal(Constants.UnitType.Archer, Play.UnitAt(1, 21).Type);
+		Assert.Equal(Constants.FactionType.Highborn, Play.UnitAt(1, 21).FactionType);
+		Assert.Equal(Constants.FactionType.Decay, Play.UnitAt(1, 2).FactionType);
 		Assert.Equal(Constants.PoiType.Town, Play.Cell(1, 1).POI.Type);
 		Assert.Equal(Constants.FactionType.Neutral, Play.Cell(9, 1).POI.FactionType);
 		Assert.Equal(76, Play.Manager.POIs.Count);
@@ -110,7 +84,7 @@ public class TurnTests
 		Assert.Contains("[host] cell 15 6: the cell is off screen", Play.Output);
 
 		Play.Do("click ButtonNext", "frames 40");
-		Assert.Same(At(7, 6), Play.Manager.FriendlySelection);
+		Assert.Same(Play.UnitAt(7, 6), Play.Manager.FriendlySelection);
 		Play.Do("cell 15 6");
 		Assert.True(Play.Shows("PlayerSelectionPortrait/UnitSelectionNameLabel: Knights"));
 	}
@@ -119,7 +93,7 @@ public class TurnTests
 	public void AUnitMovesWithinItsRangeAndNotOntoImpassableOrFarCells()
 	{
 		Play.Start("TestMap");
-		Actor knight = At(17, 21);
+		Actor knight = Play.UnitAt(17, 21);
 		Play.Cell(18, 22)._terrainType = Map.TerrainType.Impassible;
 
 		Play.Do("cell 17 21", "rightcell 18 22", "frames 30", "rightcell 24 24", "frames 30");
@@ -129,8 +103,8 @@ public class TurnTests
 
 		Play.Do("rightcell 18 23", "frames 60");
 		Assert.Same(Play.Cell(18, 23), knight.CellPosition);
-		Assert.Same(knight, At(18, 23));
-		Assert.Null(At(17, 21));
+		Assert.Same(knight, Play.UnitAt(18, 23));
+		Assert.Null(Play.UnitAt(17, 21));
 		Assert.True(knight.MovementPointsRemaining < knight.MovementRate);
 	}
 
@@ -138,8 +112,8 @@ public class TurnTests
 	public void AttacksHurtBothSidesAndAKillIsScored()
 	{
 		Play.Start("TestMap");
-		Actor rogue = At(13, 19);
-		Actor gorgonElder = At(13, 15);
+		Actor rogue = Play.UnitAt(13, 19);
+		Actor gorgonElder = Play.UnitAt(13, 15);
 
 		Play.Do("cell 13 19", "rightcell 13 16", "frames 60", "rightcell 13 15");
 		Settle();
@@ -147,11 +121,11 @@ public class TurnTests
 		Assert.True(gorgonElder.Hitpoints < gorgonElder.MaxHitpoints);
 		Assert.Equal(0, rogue.ActionPointsRemaining);
 
-		Actor fleshHorror = At(9, 17);
+		Actor fleshHorror = Play.UnitAt(9, 17);
 		Play.Do("cell 7 17", "rightcell 9 17");
 		Settle();
 		Assert.False(fleshHorror.IsActive);
-		Assert.Null(At(9, 17));
+		Assert.Null(Play.UnitAt(9, 17));
 		Assert.Contains("Decay Flesh Horrors (9, 17) was killed by Highborn Wizards (7, 17).", Play.Output);
 		Assert.Equal(1, Play.Manager.Scene.LevelScorecard.UnitsKilled);
 		Assert.Equal(fleshHorror.ScoreValue, Play.Manager.Scene.LevelScorecard.Score);
@@ -184,7 +158,7 @@ public class TurnTests
 		// As the missions do while a scripted spell plays out.
 		Play.Start("TestMap");
 		Play.Manager.combatManager.CombatStart += (attacker, target) => Play.Manager.PauseCombat();
-		Actor fleshHorror = At(9, 17);
+		Actor fleshHorror = Play.UnitAt(9, 17);
 
 		Play.Do("cell 7 17", "rightcell 9 17", "frames 300");
 		Assert.True(Play.Manager.combatManager.IsFighting);
@@ -199,9 +173,9 @@ public class TurnTests
 	public void EndingTheTurnLetsTheDecayFightThenHandsBack()
 	{
 		Play.Start("TestMap");
-		Actor flyer = At(13, 6);
+		Actor flyer = Play.UnitAt(13, 6);
 
-		EndTheTurn();
+		Play.EndTurn();
 		Assert.Contains("Decay begins turn 1.", Play.Output);
 		Assert.Contains("[Combat] Decay Skeletal Mages (13, 4) attacks Highborn Flyers (13, 6).", Play.Output);
 		Assert.False(flyer.IsActive);
@@ -219,9 +193,9 @@ public class TurnTests
 	{
 		// On TestMap every Decay unit is held still (reaction radius 0); here they react.
 		Play.Start("TestMapUnitsOnly");
-		Actor bogBeast = At(3, 2);
+		Actor bogBeast = Play.UnitAt(3, 2);
 
-		EndTheTurn();
+		Play.EndTurn();
 		Assert.NotSame(Play.Cell(3, 2), bogBeast.CellPosition);
 		Assert.Contains("[Combat] Decay Bog Beast (" + bogBeast.CellPosition.x + ", " + bogBeast.CellPosition.y + ") attacks", Play.Output);
 	}
