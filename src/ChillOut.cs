@@ -6,7 +6,10 @@ using System.Collections.Generic;
 /// </summary>
 internal class ChillOut : AOESpell
 {
-    private const float slowAmount = 0.5f;
+    /// <summary>
+    /// The share of movement taken away; Roots of Evil takes it all.
+    /// </summary>
+    protected float SlowAmount = 0.5f;
 
     public ChillOut()
     {
@@ -36,8 +39,8 @@ internal class ChillOut : AOESpell
         IntendedTarget = TargetType.Enemy;
 
         BuffImage = "buff_spell_chillout";
-        HudDisplayText = string.Format("-{0}% Movement\n", slowAmount * 100);
-        TooltipText = string.Format("-{0}% Movement", slowAmount * 100);
+        HudDisplayText = string.Format("-{0}% Movement\n", SlowAmount * 100);
+        TooltipText = string.Format("-{0}% Movement", SlowAmount * 100);
     }
 
     protected override void AffectEntity(MapEntity entity, float impact)
@@ -46,7 +49,7 @@ internal class ChillOut : AOESpell
         var actor = entity as Actor;
         if (!actor.SpellEffects.Contains(this))
         {
-            actor.MovementRateAccessor.AddMultiplicativeModifier(Name, -slowAmount);
+            actor.MovementRateAccessor.AddMultiplicativeModifier(Name, -SlowAmount);
             actor.SpellEffects.Add(this);
         }
     }
@@ -82,7 +85,7 @@ internal class ChillOut : AOESpell
         {
             foreach (MapEntity entity in _affectedEntities)
             {
-                (entity as Actor).MovementRateAccessor.AddMultiplicativeModifier(Name, -slowAmount);
+                (entity as Actor).MovementRateAccessor.AddMultiplicativeModifier(Name, -SlowAmount);
             }
         }
         return loaded;
