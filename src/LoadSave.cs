@@ -317,6 +317,12 @@ public class LoadSave : MonoBehaviour
 
                 JSSerializationManager.Instance.Delete(path);
 
+                // Nothing is selected any more, as when the window opens without a placeholder.
+                SelectedItem = null;
+                _itemSelectHighlight.gameObject.SetActiveRecursively(false);
+                EnableButton(_loadButton, false);
+                EnableButton(_deleteButton, false);
+
                 mbox.Destroy();
                 mbox = null;
 

@@ -310,6 +310,14 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
         {
             TurnBegan(faction.FactionType, faction.Turn);
         }
+
+        // The player's turn starts the undo history again from its state: no undo reaches back
+        // into the previous turn.
+        if (faction == PlayerFaction && Scene != null)
+        {
+            UndoManager.Instance.Clear();
+            UndoManager.Instance.Save();
+        }
     }
 
     private IEnumerator HideTurnIndicator(int indicator)
@@ -1259,11 +1267,12 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     }
 
     /// <summary>
-    /// The saved side's turn goes on where it was: no new turn begins and no points are reset.
+    /// The saved side's turn goes on where it was: no new turn begins and no points are reset. A
+    /// save taken before the first turn began (a continued mission's) begins it, as a fresh start.
     /// </summary>
     private void ResumeLoadedTurn(Faction current)
     {
-        _turnInProgress = true;
+        _turnInProgress = current.Turn > 0;
         CurrentFaction = current;
 
         FriendlySelection = null;

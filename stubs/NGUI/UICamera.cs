@@ -78,6 +78,7 @@ public class UICamera : MonoBehaviour
 		finally
 		{
 			lastHit = new RaycastHit();
+			EnginePlayer.ProcessDestroyQueue();
 		}
 	}
 

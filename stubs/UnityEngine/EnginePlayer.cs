@@ -235,7 +235,8 @@ namespace UnityEngine
 			sDestroyQueue.Add(new KeyValuePair<Object, float>(obj, Time.time + Math.Max(0f, delay)));
 		}
 
-		static void ProcessDestroyQueue()
+		/// <summary>Destroys what is due; also after a click, which the engine delivers within a frame, so its destroys come at that frame's end.</summary>
+		public static void ProcessDestroyQueue()
 		{
 			foreach (KeyValuePair<Object, float> entry in sDestroyQueue.ToArray())
 			{

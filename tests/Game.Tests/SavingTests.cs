@@ -59,7 +59,8 @@ public class SavingTests
 	[Fact]
 	public void ASaveDeletedFromTheWindowIsGoneFromTheList()
 	{
-		Play.Start("C01M01");
+		string folder = Play.NewFolder();
+		Play.Start("C01M01", folder);
 		Play.Do("frames 30", "button LoadSave", "click SaveButton", "frames 2", "button LoadSave");
 		// Newest first: the new slot (dated now) above the save.
 		var rows = Play.Screen().Where(line => line.Contains("DescriptionLabel")).ToList();
@@ -70,18 +71,24 @@ public class SavingTests
 		// Saving over a save asks first, then keeps its one file.
 		Play.Do("click Save 1", "click SaveButton");
 		Assert.True(Play.Shows("Message: Overwrite save file \"Save 1\"?"));
-		Play.Do("click YesButton", "frames 2", "button LoadSave");
+		Play.Do("click YesButton", "frames 2", "button LoadSave", "click CloseButton", "frames 2");
 		Assert.Single(Saves());
+		Assert.DoesNotContain("Exception", Play.Output);
 
-		Play.Do("click Save 1", "click DeleteButton", "click YesButton");
+		// In the main menu nothing is selected: Delete and Load wait for a row, and so they do again
+		// once the selected save is deleted.
+		Play.Start("MainMenu", folder);
+		Play.Do("frames 5", "click 3.buttonLoad", "click DeleteButton");
+		Assert.False(Play.Shows("Message: "));
+		Play.Do("click Save 1", "click DeleteButton", "click YesButton", "click LoadButton", "frames 5");
 		Assert.False(Play.Shows("ItemGrid/Save 1"));
 		Assert.Empty(Saves());
-		Play.Do("click CloseButton", "button LoadSave");
-		Assert.False(Play.Shows("ItemGrid/Save 1"));
+		Assert.Equal("MainMenu", Application.loadedLevelName);
+		Assert.DoesNotContain("Exception", Play.Output);
 	}
 
 	[Fact]
-	public void UndoPutsTheLastMovedUnitBackOnce()
+	public void UndoPutsTheLastMovedUnitBackOnceAndNotIntoTheLastTurn()
 	{
 		Play.Start("TestMap");
 		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "cell 1 19", "rightcell 1 18", "frames 60");
@@ -90,24 +97,29 @@ public class SavingTests
 		Assert.Equal(5, Play.UnitAt(1, 19).MovementPointsRemaining);
 		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
 
-		// One undo until the next move.
+		// One undo until the next move, and none back into the turn before.
 		Play.Do("button UndoButton");
 		Assert.Equal(Constants.UnitType.Militia, Play.UnitAt(1, 19).Type);
+		Play.Do("cell 1 19", "rightcell 1 18", "frames 60");
+		Play.EndTurn();
+		Play.Do("button UndoButton");
+		Assert.Equal(2, Play.Manager.PlayerFaction.Turn);
 	}
 
 	/// <summary>
 	/// The level's testing units (the map picker's flag) put a war machine by each town and two by
-	/// the Minotaur's spawn, so three captures and one kill win C01M01.
+	/// the Minotaur's spawn, so three captures and one kill win C01M01. Continuing saves the next
+	/// mission before its first turn; that save goes on with the first turn.
 	/// </summary>
 	[Fact]
-	public void WinningAMissionRecordsTheWinUnlocksTheNextAndItsAchievement()
+	public void WinningAMissionRecordsTheWinUnlocksTheNextAsksForItsAchievementAndContinues()
 	{
 		string folder = Play.NewFolder();
 		MapPickerFlags.UseTestingUnits = true;
 		try
 		{
-			Play.Start("C01M01", folder);
-			Play.Frames(30);
+			Play.Start("MainMenu", folder);
+			Play.Do("frames 5", "click 2.buttonNewCampaign", "frames 1", "click C01M01", "frames 140");
 			Play.ReadDialog();
 			Play.Do("cell 4 11", "rightcell 4 12", "frames 300");
 			Play.ReadDialog();
@@ -126,10 +138,17 @@ public class SavingTests
 		Assert.True(Play.Shows("MissionEndPanel(Clone)/TextSprite: ui_hb_wins_text"));
 		Assert.Contains("Achievement CHEEVO_COMPLETED_C01M01 unlocked", Play.Output);
 		Assert.IsType<PlayerServices_Steam>(PlayerServices.Instance);
+		Play.Do("click ContinueButton", "frames 140");
+		Assert.Equal("C01M02", Application.loadedLevelName);
 
 		Play.Restart(folder);
 		Assert.True(HighbornGameOptions.CurrentOptions.MissionWins["C01M01"]);
 		Assert.True(HighbornGameOptions.CurrentOptions.MissionUnlocks["C01M02"]);
 		Assert.False(HighbornGameOptions.CurrentOptions.MissionUnlocks["C01M03"]);
+
+		Play.Start("MainMenu", folder);
+		Play.Do("frames 5", "click 1.buttonContinue", "frames 300");
+		Assert.Equal("C01M02", Application.loadedLevelName);
+		Assert.Equal(1, Play.Manager.PlayerFaction.Turn);
 	}
 }
