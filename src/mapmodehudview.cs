@@ -1266,6 +1266,7 @@ public class MapModeHudView : IMapModeHudView
 
     private void ShowDIS()
     {
+        DISWindow.ShowDISWindow(Model.EnemySelection != null ? Model.EnemySelection : Model.FriendlySelection);
     }
 
     private void ShowLoadSave()

@@ -64,4 +64,29 @@ public class UiTests
 		list.selection = "Test";
 		Assert.Equal("Test", localization.currentLanguage);
 	}
+
+	[Fact]
+	public void ShowDISOpensTheDetailsOfTheSelectionAndCloseResumesTheMap()
+	{
+		Play.Start("TestMap");
+		Play.Do("frames 5", "button ShowDIS", "frames 2");
+		Assert.False(Play.Shows("DISWindow"));
+
+		Play.Do("cell 17 21", "button ShowDIS", "frames 5");
+		Assert.True(Play.Manager.IsPaused);
+		Assert.True(Play.Shows("FrontPanel/NameLabel: Knights"));
+		Assert.True(Play.Shows("ActorStats(Clone)/MovementLabel: 5"));
+		Assert.True(Play.Shows("BlurbLabel: Armoured fighters of the realm."));
+		Play.Do("click SpellInfoTab", "frames 5");
+		Assert.True(Play.Shows("SpellDetails(Clone)/SpellNameLabel: Augmentation"));
+		Play.Do("click CloseButton", "frames 2");
+		Assert.False(Play.Shows("DISWindow"));
+
+		// The map scrolls and takes clicks again: the Highborn keep at (15, 3).
+		for (int i = 0; i < 20; i++)
+			Play.Do("axis Vertical -1");
+		Play.Do("cell 15 3", "button ShowDIS", "frames 5");
+		Assert.True(Play.Shows("StructureStats(Clone)/DefenseRangeLabel: 4"));
+		Assert.True(Play.Shows("1.HelpInfoLabel: Trains militia"));
+	}
 }
