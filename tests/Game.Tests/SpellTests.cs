@@ -78,7 +78,10 @@ public class SpellTests
 				effect = () => enemy.Controller.IsParalyzed;
 				break;
 			case SpellType.Stealth:
-				effect = () => (mage.VisibleState & Constants.VisibleStates.Stealth) != 0;
+				// The Rogue's own spell: his look turns see-through.
+				caster = Play.UnitAt(13, 19);
+				target = caster.CellPosition;
+				effect = () => (caster.VisibleState & Constants.VisibleStates.Stealth) != 0;
 				break;
 			case SpellType.Random:
 				effect = () => mage.MinDamage > mageMin || mage.PhysicalDefense < mageDefense || mage.Hitpoints > mageHp;
@@ -148,6 +151,7 @@ public class SpellTests
 		Assert.True(finished, type + " did not finish");
 		Assert.True(hit, type + " had no effect");
 		Assert.DoesNotContain("Exception", Play.Output.Substring(logStart));
+		Assert.DoesNotContain("Could not find Renderer", Play.Output.Substring(logStart));
 	}
 
 	[Fact]
