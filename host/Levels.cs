@@ -124,6 +124,8 @@ public static class Levels
 		{
 			new GameObject("GhostCastle" + i);
 		}
+		// BaseScene starts the chapter music once it finds the ambient sounds (art, so none here).
+		new GameObject("AmbientSounds");
 
 		Type script = typeof(BaseScene).Assembly.GetType(name);
 		new GameObject(name).AddComponent(script);

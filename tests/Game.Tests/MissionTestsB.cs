@@ -115,6 +115,7 @@ public class MissionTestsB
 		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
 		Assert.Equal(2, Play.Manager.PlayerFaction.Turn);
 		Assert.DoesNotContain("Error:", Play.Output);
+		Assert.DoesNotContain("has no ambient sounds", Play.Output);
 	}
 
 	[Fact]
