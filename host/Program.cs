@@ -107,6 +107,16 @@ public static class Program
 				RunFrames(2);
 				break;
 
+			case "hold":
+			case "release":
+				if (argument.Length == 0)
+				{
+					Error(line, "expects a button name");
+					return;
+				}
+				Input.HoldButton(argument, command == "hold");
+				break;
+
 			case "axis":
 				// The axis name may hold a space ("Mouse X"), so the value is the last word.
 				int lastSpace = argument.LastIndexOf(' ');

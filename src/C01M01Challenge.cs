@@ -164,6 +164,23 @@ public class C01M01Challenge : BaseScene
         // Highborn boss killed
         if (actor.Type == Constants.UnitType.MinotaurChampion)
         {
+            // The Lich is only a speaker in the victory dialogue and is never added to the map.
+            Actor lich = Hero.CreateInstance(Constants.UnitType.Lich);
+            lich.FactionType = Constants.FactionType.Decay;
+
+            PauseTurn();
+            // Set before the dialog so that OnDialogQueueEmpty reports a win once the lines finish.
+            missionState = MissionStates.Won;
+
+            QueueDialogText(minotaur, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN1.MINOTAUR"));
+            QueueDialogText(archie, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN2.PALADIN"));
+            QueueDialogText(lich, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN3.LICH"));
+            QueueDialogText(archie, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN4.PALADIN"));
+            QueueDialogText(lich, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN5.LICH"));
+            QueueDialogText(archie, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN6.PALADIN"));
+            QueueDialogText(lich, StringTable.GetString("STORY.C01M01.DECAY_HERO_KILLED.WIN7.LICH"));
+
+            DisplayDialog();
         }
 
         // Highborn killed

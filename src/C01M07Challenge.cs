@@ -468,6 +468,7 @@ public class C01M07Challenge : BaseScene
         // OnActorDied.
         if (structure == decayCastle && newFaction == Constants.FactionType.Highborn && wraithLordDead)
         {
+            missionState = MissionStates.Won;
             PlayWinDialog();
         }
     }

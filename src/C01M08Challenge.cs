@@ -462,8 +462,8 @@ public class C01M08Challenge : BaseScene {
     }
 
     /// <summary>
-    /// Taking decayCastle sets missionState to Won. The mission then ends the next time the dialog
-    /// queue empties, in OnDialogQueueEmpty.
+    /// Taking decayCastle sets missionState to Won. Showing the empty dialog queue then ends the
+    /// mission at once, in OnDialogQueueEmpty.
     /// </summary>
     protected override void OnStructureCaptured(Structure structure, Constants.FactionType oldFaction, Constants.FactionType newFaction)
     {
@@ -472,6 +472,7 @@ public class C01M08Challenge : BaseScene {
             PauseTurn();
             this.missionState = MissionStates.Won;
             this.ResumeTurn();
+            DisplayDialog();
         }
         if (structure == highbornCastle) {
             QueueDialogText(this.Archie, StringTable.GetString(""));

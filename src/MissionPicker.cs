@@ -73,7 +73,7 @@ public class MissionPicker : MonoBehaviour
                     PersistentData persistedData = GameObject.Find("PersistentData").GetComponent<PersistentData>();
                     if (persistedData != null)
                     {
-                        persistedData.LevelToLoad = missionToLoad;
+                        persistedData.LevelToLoad = MapPickerFlags.UseChallengeMap ? missionToLoad + "Challenge" : missionToLoad;
                         Application.LoadLevel("LoadingScene");
                     }
                     else

@@ -24,8 +24,10 @@ namespace UnityEngine
 			readonly HashSet<T> mQueued = new HashSet<T>();
 			readonly HashSet<T> mDown = new HashSet<T>();
 			readonly HashSet<T> mUp = new HashSet<T>();
+			readonly HashSet<T> mHeld = new HashSet<T>();
 
 			public void Press(T item) { mQueued.Add(item); }
+			public void Hold(T item, bool held) { if (held) mHeld.Add(item); else mHeld.Remove(item); }
 
 			public void BeginFrame()
 			{
@@ -37,11 +39,11 @@ namespace UnityEngine
 				mUp.ExceptWith(mDown);
 			}
 
-			public bool Held(T item) { return mDown.Contains(item); }
+			public bool Held(T item) { return mDown.Contains(item) || mHeld.Contains(item); }
 			public bool Down(T item) { return mDown.Contains(item); }
 			public bool Up(T item) { return mUp.Contains(item); }
 			public bool Any { get { return mDown.Count > 0; } }
-			public void Clear() { mQueued.Clear(); mDown.Clear(); mUp.Clear(); }
+			public void Clear() { mQueued.Clear(); mDown.Clear(); mUp.Clear(); mHeld.Clear(); }
 		}
 
 		static readonly Channel<KeyCode> sKeys = new Channel<KeyCode>();
@@ -55,6 +57,8 @@ namespace UnityEngine
 
 		public static void PressKey(KeyCode key) { sKeys.Press(key); }
 		public static void PressButton(string name) { sButtons.Press(name); }
+		/// <summary>A held button reads true from GetButton until it is let go.</summary>
+		public static void HoldButton(string name, bool held) { sButtons.Hold(name, held); }
 		public static void PressMouseButton(int button) { sMouse.Press(button); }
 		public static void HoldAxis(string name, float value) { sQueuedAxes[name] = value; }
 

@@ -243,4 +243,12 @@ public class MenuTests
 		Play.Do("click OptionsCloseButton");
 		Assert.True(Play.Shows("VSync: Off"));
 	}
+
+	[Fact]
+	public void ShiftClickOnAMissionLoadsItsChallengeMap()
+	{
+		Play.Start("Intro");
+		Play.Do("frames 5", "click 2.buttonNewCampaign", "frames 2", "hold Shift Modifier", "click C01M01", "release Shift Modifier", "frames 125");
+		Assert.Equal("C01M01Challenge", Application.loadedLevelName);
+	}
 }

@@ -218,7 +218,7 @@ public class MissionTestsA
 	}
 
 	[Fact]
-	public void C01M01ChallengeThirdKeepRevealsTheCastleAndTheMinotaur()
+	public void C01M01ChallengeThirdKeepRevealsTheCastleAndTheMinotaurWhoseDeathWins()
 	{
 		Play.Start("C01M01Challenge");
 		Assert.True(Until(PlayerMayAct));
@@ -232,6 +232,11 @@ public class MissionTestsA
 		Assert.True(minotaur.IsActive);
 		Assert.Contains(Play.Manager.POIs, poi => poi.Type == Constants.PoiType.Castle && poi.IsActive);
 		Assert.Equal("STORY.C01M01.DECAY_HERO_SPAWN3.MINOTAUR", _read.Last());
+
+		minotaur.Hitpoints = 1;
+		Attack(knight, minotaur);
+		Assert.True(Until(() => Play.Shows("TextSprite: ui_hb_wins_text")));
+		Assert.Contains("STORY.C01M01.DECAY_HERO_KILLED.WIN7.LICH", _read);
 	}
 
 	[Fact]

@@ -249,7 +249,7 @@ public class MissionTestsB
 	}
 
 	[Fact]
-	public void C01M07ChallengeTheBossShowsOnlyWhenBothHighbornCastlesAreTaken()
+	public void C01M07ChallengeBothHighbornCastlesBringTheBossAndTakingHisCastleAfterHisDeathWins()
 	{
 		Play.Start("C01M07Challenge");
 		Talk();
@@ -262,6 +262,14 @@ public class MissionTestsB
 		Take(Play.Manager.PlayerFaction.Actors.Last(a => a.IsActive && a.Type == Constants.UnitType.Knight), Place<Structure>(23, 16));
 		dialog = Talk();
 		Assert.Contains(dialog, line => line.EndsWith("DialogText: STORY.C01M07.SPAWN_BOSS_AND_DECAY_CASTLE1.WRAITH_LORD"));
+
+		Actor lord = Play.Manager.EnemyFaction.Actors.First(a => a.Type == Constants.UnitType.WraithLord);
+		lord.Hitpoints = 1;
+		Order(Unit(Constants.UnitType.Paladin), lord.CellPosition.neighbors.Cast<Map.Cell>().First(c => c.Entity == null && c._terrainType == Map.TerrainType.Plains), lord.CellPosition, 300);
+		Assert.False(lord.IsActive);
+		Take(Unit(Constants.UnitType.Mage), Place<Structure>(17, 14));
+		Play.ReadDialog();
+		Assert.True(Play.Shows("TextSprite: ui_hb_wins_text"));
 	}
 
 	[Fact]
@@ -294,5 +302,18 @@ public class MissionTestsB
 		Take(Play.Manager.PlayerFaction.Actors.Last(a => a.IsActive && a.Type == Constants.UnitType.Knight), Place<Structure>(0, 7));
 		Talk();
 		Assert.True(gate3.IsActive);
+	}
+
+	[Fact]
+	public void C01M08ChallengeTakingTheDecayCastleOpensTheWinWindow()
+	{
+		Play.Start("C01M08Challenge");
+		Talk();
+		// Set-up: the castle shows, as once all six towns are taken.
+		Structure castle = Place<Structure>(12, 22);
+		castle.IsActive = true;
+
+		Take(Unit(Constants.UnitType.Knight), castle);
+		Assert.True(Play.Shows("TextSprite: ui_hb_wins_text"));
 	}
 }
