@@ -254,10 +254,14 @@ public class DISWindow : MonoBehaviour
             Utility.FindChildObject(_leftSideDetails, "CapturableLabel").GetComponent<UILabel>().text = "Yes or No?";
             Utility.FindChildObject(_leftSideDetails, "HealthLabel").GetComponent<UILabel>().text = structure.DisplayHealth.ToString();
             Utility.FindChildObject(_leftSideDetails, "DefenseRangeLabel").GetComponent<UILabel>().text = structure.SupportRange.ToString();
-            Utility.FindChildObject(_leftSideDetails, "DamageLabel").GetComponent<UILabel>().text = structure.Defenders.DamageType.ToString();
-            Utility.FindChildObject(_leftSideDetails, "AttackTypeLabel").GetComponent<UILabel>().text = structure.SupportRange > 1 ? "Ranged" : "Melee";
-            Utility.FindChildObject(_leftSideDetails, "MDefenseLabel").GetComponent<UILabel>().text = ValueToString(structure.Defenders.MagicalDefense);
-            Utility.FindChildObject(_leftSideDetails, "PDefenseLabel").GetComponent<UILabel>().text = ValueToString(structure.Defenders.PhysicalDefense);
+            // A monolith has no defenders, so no fighting stats.
+            if (structure.Defenders != null)
+            {
+                Utility.FindChildObject(_leftSideDetails, "DamageLabel").GetComponent<UILabel>().text = structure.Defenders.DamageType.ToString();
+                Utility.FindChildObject(_leftSideDetails, "AttackTypeLabel").GetComponent<UILabel>().text = structure.SupportRange > 1 ? "Ranged" : "Melee";
+                Utility.FindChildObject(_leftSideDetails, "MDefenseLabel").GetComponent<UILabel>().text = ValueToString(structure.Defenders.MagicalDefense);
+                Utility.FindChildObject(_leftSideDetails, "PDefenseLabel").GetComponent<UILabel>().text = ValueToString(structure.Defenders.PhysicalDefense);
+            }
 
             GameObject info = Resources.Load("UI/Windows/DIS/StructureInfo") as GameObject;
             GameObject spellInfo = NGUITools.AddChild(_rightSideDetails, info);

@@ -1264,9 +1264,14 @@ public class MapModeHudView : IMapModeHudView
     // Text
     private HUDText RandomText { get; set; }
 
+    /// <summary>
+    /// The entity selected last, friendly or not; null once that selection is cleared.
+    /// </summary>
+    private MapEntity LastSelection { get; set; }
+
     private void ShowDIS()
     {
-        DISWindow.ShowDISWindow(Model.EnemySelection != null ? Model.EnemySelection : Model.FriendlySelection);
+        DISWindow.ShowDISWindow(LastSelection ?? Model.EnemySelection ?? Model.FriendlySelection);
     }
 
     private void ShowLoadSave()
@@ -1949,6 +1954,7 @@ public class MapModeHudView : IMapModeHudView
 
     private void OnEnemySelectionChanged(MapEntity selection)
     {
+        LastSelection = selection;
         var selectedStructure = selection as Structure;
         var oldInterestingPlace = LastSelectedEnemyStructure;
 
@@ -2041,6 +2047,7 @@ public class MapModeHudView : IMapModeHudView
     /// </summary>
     private void OnFriendlySelectionChanged(MapEntity selection)
     {
+        LastSelection = selection;
         var selectedStructure = selection as Structure;
         var oldInterestingPlace = LastSelectedFriendlyStructure;
 

@@ -82,6 +82,12 @@ public class UiTests
 		Play.Do("click CloseButton", "frames 2");
 		Assert.False(Play.Shows("DISWindow"));
 
+		// A monolith has no defenders: no fighting stats, the rest as for any place.
+		Play.Do("cell 17 23", "button ShowDIS", "frames 5");
+		Assert.True(Play.Shows("3.BackStory: An ancient standing stone."));
+		Assert.DoesNotContain("Exception", Play.Output);
+		Play.Do("click CloseButton", "frames 2");
+
 		// The map scrolls and takes clicks again: the Highborn keep at (15, 3).
 		for (int i = 0; i < 20; i++)
 			Play.Do("axis Vertical -1");
