@@ -83,12 +83,12 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     public Faction CurrentFaction { get; private set; }
     public IEnumerable<Faction> Factions { get { return _factions; } }
 
-    public POIList POIs { get; private set; } = new POIList();
+    public POIList POIs { get; private set; }
     /// <summary>
     /// The spells the sides hold at sites, by spell type name; Spell.CreateInstance hands these out
     /// again.
     /// </summary>
-    public Dictionary<string, Spell> Spells { get; private set; } = new Dictionary<string, Spell>();
+    public Dictionary<string, Spell> Spells { get; private set; }
     /// <summary>
     /// Keyed by forest id; true while a player unit stands in that forest.
     /// </summary>
@@ -145,7 +145,7 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     /// <summary>
     /// False while a unit moves; quick saves and loads are refused then.
     /// </summary>
-    public bool CanQuicksave { get; set; } = true;
+    public bool CanQuicksave { get; set; }
     #endregion
 
     #region MonoBehaviour
@@ -155,6 +155,9 @@ public class MapManager : MonoBehaviour, IMapModeHudModel, IInputDelegate
     void Awake()
     {
         _instance = this;
+        POIs = new POIList();
+        Spells = new Dictionary<string, Spell>();
+        CanQuicksave = true;
 
         SpellCastController.ClearInstance();
         CombatManager.ClearInstance();

@@ -53,16 +53,17 @@ public class Pathfinder<T> where T : PathNode
 		bool[] closed = new bool[_nodes.Length];
 		int startIndex = _indices[start];
 		int goalIndex = _indices[goal];
-		long order = 0;
 
-		var open = new PriorityQueue<int, (int, long)>();
+		var openNodes = new List<int>();
+		var openScores = new List<int>();
 		cost[startIndex] = 0;
 		parent[startIndex] = -1;
-		open.Enqueue(startIndex, (agent.Heuristic(start, goal), order++));
+		openNodes.Add(startIndex);
+		openScores.Add(agent.Heuristic(start, goal));
 
-		while (open.Count > 0)
+		while (openNodes.Count > 0)
 		{
-			int current = open.Dequeue();
+			int current = TakeCheapest(openNodes, openScores);
 			if (closed[current])
 			{
 				continue;
@@ -94,12 +95,33 @@ public class Pathfinder<T> where T : PathNode
 					cost[next] = reached;
 					parent[next] = current;
 					closed[next] = false;
-					open.Enqueue(next, (reached + agent.Heuristic(_nodes[next], goal), order++));
+					openNodes.Add(next);
+					openScores.Add(reached + agent.Heuristic(_nodes[next], goal));
 				}
 			}
 		}
 
 		return null;
+	}
+
+	/// <summary>
+	/// Takes the open node with the lowest score out of the open list, the earliest added among
+	/// equal scores. A node may be listed more than once; the closed flags skip the later ones.
+	/// </summary>
+	private static int TakeCheapest(List<int> openNodes, List<int> openScores)
+	{
+		int best = 0;
+		for (int i = 1; i < openScores.Count; i++)
+		{
+			if (openScores[i] < openScores[best])
+			{
+				best = i;
+			}
+		}
+		int node = openNodes[best];
+		openNodes.RemoveAt(best);
+		openScores.RemoveAt(best);
+		return node;
 	}
 
 	private List<T> BuildPath(IPathAgent<T> agent, int[] parent, int[] cost, int goalIndex, bool limitToMovementPoints)
@@ -160,15 +182,16 @@ public class Pathfinder<T> where T : PathNode
 
 		int[] cost = NewCosts();
 		bool[] closed = new bool[_nodes.Length];
-		long order = 0;
-		var open = new PriorityQueue<int, (int, long)>();
+		var openNodes = new List<int>();
+		var openScores = new List<int>();
 		int startIndex = _indices[start];
 		cost[startIndex] = 0;
-		open.Enqueue(startIndex, (0, order++));
+		openNodes.Add(startIndex);
+		openScores.Add(0);
 
-		while (open.Count > 0)
+		while (openNodes.Count > 0)
 		{
-			int current = open.Dequeue();
+			int current = TakeCheapest(openNodes, openScores);
 			if (closed[current])
 			{
 				continue;
@@ -198,7 +221,8 @@ public class Pathfinder<T> where T : PathNode
 				if (reached <= maxCost && reached < cost[next])
 				{
 					cost[next] = reached;
-					open.Enqueue(next, (reached, order++));
+					openNodes.Add(next);
+					openScores.Add(reached);
 				}
 			}
 		}
