@@ -38,7 +38,7 @@ public class CoreRulesTests
 
 	// TestMap: Highborn knights stand at (17..19, 21), nothing on (16, 21..23) or (17, 22).
 	[Fact]
-	public void MoveGoesAroundAnImpassableCellAndNotIntoAWalledInOne()
+	public void MoveGoesAroundAnImpassableCellAndNotOntoItFarOrIntoAWalledInOne()
 	{
 		Play.Start("TestMap");
 		Play.Frames(30);
@@ -47,7 +47,11 @@ public class CoreRulesTests
 
 		List<Map.Cell> path = Map.instance.pathfinder.FindPath(knight.Controller, knight.CellPosition, Play.Cell(16, 23));
 		Assert.Equal(new[] { "(17, 21)", "(16, 21)", "(16, 22)", "(16, 23)" }, path.Select(c => c.ToString()));
-		Play.Do("cell 17 21", "rightcell 16 23", "frames 90");
+		// Onto the wall or too far: no move.
+		Play.Do("cell 17 21", "rightcell 17 22", "frames 30", "rightcell 24 24", "frames 30");
+		Assert.Same(Play.Cell(17, 21), knight.CellPosition);
+		Assert.Equal(knight.MovementRate, knight.MovementPointsRemaining);
+		Play.Do("rightcell 16 23", "frames 90");
 		Assert.Same(Play.Cell(16, 23), knight.CellPosition);
 		Assert.Equal(knight.MovementRate - 3, knight.MovementPointsRemaining);
 

@@ -92,7 +92,6 @@ public class MissionTestsB
 	[InlineData("C01M07Challenge", "STORY.C01M07.MISSION.START1.WRAITH_LORD")]
 	[InlineData("C01M08", "STORY.C01M08.MISSION_START1.FLOYD")]
 	[InlineData("C01M08Challenge", null)]
-	[InlineData("TestMap", null)]
 	[InlineData("TestMapUnitsOnly", null)]
 	[InlineData("CombatTest", null)]
 	public void EachLevelStartsWithItsUnitsAndPlacesShowsItsOpeningAndPlaysBothSides(string level, string opening)

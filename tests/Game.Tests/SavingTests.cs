@@ -23,27 +23,10 @@ public class SavingTests
 	}
 
 	[Fact]
-	public void AGameSavedOnTestMapAfterAMoveLoadsWithTheUnitMovedOnTheSameTurn()
+	public void AQuicksaveRefusedMidMoveIsLoadedByQuickloadAndByContinueOnTheSameTurn()
 	{
 		string folder = Play.NewFolder();
 		Play.Start("TestMap", folder);
-		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "button QuickSave");
-		Assert.Single(Saves());
-
-		Play.Start("MainMenu", folder);
-		Play.Do("click 1.buttonContinue", "frames 300");
-		Assert.Equal("TestMap", Application.loadedLevelName);
-		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
-		Assert.Null(Play.UnitAt(17, 21));
-		Assert.Equal(4, Play.UnitAt(17, 20).MovementPointsRemaining);
-		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
-		Assert.Equal(1, Play.Manager.PlayerFaction.Turn);
-	}
-
-	[Fact]
-	public void QuickloadGoesBackToTheQuicksaveWhichIsRefusedWhileAUnitMoves()
-	{
-		Play.Start("TestMap");
 		Play.Do("frames 30", "cell 17 21", "rightcell 17 20", "frames 60", "button QuickSave");
 		Play.Do("rightcell 16 20", "button QuickSave");
 		Assert.Contains("Quick save refused now.", Play.Output);
@@ -54,6 +37,15 @@ public class SavingTests
 		Play.Do("button QuickLoad", "frames 30");
 		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
 		Assert.Null(Play.UnitAt(16, 20));
+
+		Play.Start("MainMenu", folder);
+		Play.Do("click 1.buttonContinue", "frames 300");
+		Assert.Equal("TestMap", Application.loadedLevelName);
+		Assert.Equal(Constants.UnitType.Knight, Play.UnitAt(17, 20).Type);
+		Assert.Null(Play.UnitAt(17, 21));
+		Assert.Equal(4, Play.UnitAt(17, 20).MovementPointsRemaining);
+		Assert.Same(Play.Manager.PlayerFaction, Play.Manager.CurrentFaction);
+		Assert.Equal(1, Play.Manager.PlayerFaction.Turn);
 	}
 
 	[Fact]

@@ -93,7 +93,8 @@ public class SpellTests
 				effect = () => Play.Shows("Victory!");
 				break;
 			case SpellType.Placeholder:
-				effect = () => true;
+				// Inert: it changes nothing.
+				effect = () => mage.Hitpoints == mageHp && mage.MinDamage == mageMin && enemy.Hitpoints == enemyHp;
 				break;
 			case SpellType.Sacrifice:
 				target = friend.CellPosition;
@@ -155,7 +156,7 @@ public class SpellTests
 	}
 
 	[Fact]
-	public void ThePlayerCastsFactionSpellsFromTheTrayAndHeroSpellsFromTheHeroButtons()
+	public void ThePlayerCastsFromTheTrayAndTheHeroButtonsAndTheEffectsLastThroughTheDecayTurn()
 	{
 		Play.Start("TestMap");
 		Actor sorceresses = Play.UnitAt(17, 4), skeletons = Play.UnitAt(15, 4), tesla = Play.UnitAt(19, 4);
@@ -177,6 +178,20 @@ public class SpellTests
 
 		Play.Do("click Spell01", "frames 5", "cell 17 4", "frames 400");
 		Assert.True(sorceresses.Hitpoints < sorceressesHp);
+
+		// Freeze counts half turns, ChillOut the caster's turns: both last through the Decay turn,
+		// then end and are undone.
+		Play.Do("click EndTurnButton", "frames 30");
+		Assert.Same(Play.Manager.EnemyFaction, Play.Manager.CurrentFaction);
+		Assert.True(tesla.Controller.IsParalyzed);
+		Assert.Equal(0, tesla.ActionPointsRemaining);
+		Assert.True(skeletons.MovementRate < skeletonsMove);
+
+		Play.EndTurn();
+		Assert.False(tesla.Controller.IsParalyzed);
+		Assert.Empty(tesla.SpellEffects);
+		Assert.Equal(skeletonsMove, skeletons.MovementRate);
+		Assert.Empty(skeletons.SpellEffects);
 	}
 
 	[Fact]
@@ -215,31 +230,6 @@ public class SpellTests
 		Assert.True(Play.Shows(StringTable.GetString("UI.OUT_OF_RANGE")));
 		Assert.True(Spell.CreateInstance(SpellType.Lightning).IsReady);
 		Assert.Equal(Play.UnitAt(17, 2).MaxHitpoints, Play.UnitAt(17, 2).Hitpoints);
-	}
-
-	[Fact]
-	public void EffectsLastThroughTheEnemyTurnThenEndAndAreUndone()
-	{
-		Play.Start("TestMap");
-		Actor skeletons = Play.UnitAt(15, 4), tesla = Play.UnitAt(19, 4);
-		int move = skeletons.MovementRate;
-		Play.Manager.Scene.AddSpell(Constants.FactionType.Highborn, SpellType.Freeze);
-		SelectTheMage();
-		Play.Do("click Spell05", "frames 5", "cell 19 4", "frames 200");
-		Play.Do("click HeroSpell2", "frames 5", "cell 15 4", "frames 200");
-
-		// Freeze counts half turns, ChillOut the caster's turns.
-		Play.Do("click EndTurnButton", "frames 30");
-		Assert.Same(Play.Manager.EnemyFaction, Play.Manager.CurrentFaction);
-		Assert.True(tesla.Controller.IsParalyzed);
-		Assert.Equal(0, tesla.ActionPointsRemaining);
-		Assert.True(skeletons.MovementRate < move);
-
-		Play.EndTurn();
-		Assert.False(tesla.Controller.IsParalyzed);
-		Assert.Empty(tesla.SpellEffects);
-		Assert.Equal(move, skeletons.MovementRate);
-		Assert.Empty(skeletons.SpellEffects);
 	}
 
 	[Fact]

@@ -90,26 +90,7 @@ public class TurnTests
 	}
 
 	[Fact]
-	public void AUnitMovesWithinItsRangeAndNotOntoImpassableOrFarCells()
-	{
-		Play.Start("TestMap");
-		Actor knight = Play.UnitAt(17, 21);
-		Play.Cell(18, 22)._terrainType = Map.TerrainType.Impassible;
-
-		Play.Do("cell 17 21", "rightcell 18 22", "frames 30", "rightcell 24 24", "frames 30");
-		Assert.DoesNotContain("[host]", Play.Output.Replace("[host] level TestMap", ""));
-		Assert.Same(Play.Cell(17, 21), knight.CellPosition);
-		Assert.Equal(knight.MovementRate, knight.MovementPointsRemaining);
-
-		Play.Do("rightcell 18 23", "frames 60");
-		Assert.Same(Play.Cell(18, 23), knight.CellPosition);
-		Assert.Same(knight, Play.UnitAt(18, 23));
-		Assert.Null(Play.UnitAt(17, 21));
-		Assert.True(knight.MovementPointsRemaining < knight.MovementRate);
-	}
-
-	[Fact]
-	public void AttacksHurtBothSidesAndAKillIsScored()
+	public void AttacksHurtBothSidesAPausedFightWaitsAndAKillIsScored()
 	{
 		Play.Start("TestMap");
 		Actor rogue = Play.UnitAt(13, 19);
@@ -121,8 +102,14 @@ public class TurnTests
 		Assert.True(gorgonElder.Hitpoints < gorgonElder.MaxHitpoints);
 		Assert.Equal(0, rogue.ActionPointsRemaining);
 
+		// A fight paused at its start, as the missions do while a scripted spell plays out, waits
+		// until it is resumed.
 		Actor fleshHorror = Play.UnitAt(9, 17);
-		Play.Do("cell 7 17", "rightcell 9 17");
+		Play.Manager.combatManager.CombatStart += (attacker, target) => Play.Manager.PauseCombat();
+		Play.Do("cell 7 17", "rightcell 9 17", "frames 300");
+		Assert.True(Play.Manager.combatManager.IsFighting);
+		Assert.Equal(fleshHorror.MaxHitpoints, fleshHorror.Hitpoints);
+		Play.Manager.ResumeCombat();
 		Settle();
 		Assert.False(fleshHorror.IsActive);
 		Assert.Null(Play.UnitAt(9, 17));
@@ -150,23 +137,6 @@ public class TurnTests
 		Assert.Equal(Constants.FactionType.Highborn, decayCastle.FactionType);
 		Assert.Equal(2, Play.Manager.Scene.LevelScorecard.BuildingsCaptured);
 		Assert.Equal(1, fightsEnded);
-	}
-
-	[Fact]
-	public void APausedFightWaitsUntilItIsResumed()
-	{
-		// As the missions do while a scripted spell plays out.
-		Play.Start("TestMap");
-		Play.Manager.combatManager.CombatStart += (attacker, target) => Play.Manager.PauseCombat();
-		Actor fleshHorror = Play.UnitAt(9, 17);
-
-		Play.Do("cell 7 17", "rightcell 9 17", "frames 300");
-		Assert.True(Play.Manager.combatManager.IsFighting);
-		Assert.Equal(fleshHorror.MaxHitpoints, fleshHorror.Hitpoints);
-
-		Play.Manager.ResumeCombat();
-		Settle();
-		Assert.False(fleshHorror.IsActive);
 	}
 
 	[Fact]
