@@ -1,4 +1,4 @@
-// Stand-in for NGUI's button reactions: colour, scale and sprite changes on hover and press.
+// Stand-in for NGUI's button reactions: colour and scale changes on hover and press, and the image button.
 using UnityEngine;
 
 /// <summary>
@@ -24,11 +24,6 @@ public class UIButtonColor : MonoBehaviour
 		{
 			if (!mInitDone) Init();
 			return mColor;
-		}
-		set
-		{
-			if (!mInitDone) Init();
-			mColor = value;
 		}
 	}
 
@@ -112,28 +107,6 @@ public class UIButtonScale : MonoBehaviour
 }
 
 /// <summary>
-/// Swaps the target sprite's name on hover and press while enabled.
+/// The image button the game switches on and off; no view names its sprites, so it swaps none.
 /// </summary>
-public class UIImageButton : MonoBehaviour
-{
-	public UISprite target;
-	public string normalSprite;
-	public string hoverSprite;
-	public string pressedSprite;
-
-	void OnHover(bool isOver)
-	{
-		if (enabled) SetSprite(isOver ? hoverSprite : normalSprite);
-	}
-
-	void OnPress(bool isPressed)
-	{
-		if (enabled) SetSprite(isPressed ? pressedSprite : (UICamera.hoveredObject == gameObject ? hoverSprite : normalSprite));
-	}
-
-	void SetSprite(string spriteName)
-	{
-		if (target == null) target = GetComponentInChildren<UISprite>();
-		if (target != null && !string.IsNullOrEmpty(spriteName)) target.spriteName = spriteName;
-	}
-}
+public class UIImageButton : MonoBehaviour { }

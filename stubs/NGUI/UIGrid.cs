@@ -7,13 +7,6 @@ using UnityEngine;
 /// </summary>
 public class UIGrid : MonoBehaviour
 {
-	public enum Arrangement
-	{
-		Horizontal,
-		Vertical,
-	}
-
-	public Arrangement arrangement = Arrangement.Horizontal;
 	/// <summary>Cells on a line before the next one starts; 0 keeps them all on one line.</summary>
 	public int maxPerLine = 0;
 	public float cellWidth = 200f;
@@ -39,10 +32,8 @@ public class UIGrid : MonoBehaviour
 		List<Transform> list = UITable.CollectChildren(transform, sorted, hideInactive);
 		for (int i = 0; i < list.Count; ++i)
 		{
-			int line = maxPerLine > 0 ? i / maxPerLine : 0;
-			int slot = maxPerLine > 0 ? i % maxPerLine : i;
-			int x = arrangement == Arrangement.Horizontal ? slot : line;
-			int y = arrangement == Arrangement.Horizontal ? line : slot;
+			int y = maxPerLine > 0 ? i / maxPerLine : 0;
+			int x = maxPerLine > 0 ? i % maxPerLine : i;
 			Transform t = list[i];
 			t.localPosition = new Vector3(cellWidth * x, -cellHeight * y, t.localPosition.z);
 		}

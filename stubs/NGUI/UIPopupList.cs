@@ -29,12 +29,10 @@ public class UIPopupList : MonoBehaviour
 }
 
 /// <summary>
-/// A bar from 0 to 1; a filled-sprite foreground shows the value.
+/// A bar from 0 to 1.
 /// </summary>
 public class UISlider : MonoBehaviour
 {
-	public Transform foreground;
-
 	[SerializeField] float mValue = 1f;
 
 	public float sliderValue
@@ -43,8 +41,6 @@ public class UISlider : MonoBehaviour
 		set
 		{
 			mValue = Mathf.Clamp01(value);
-			UIFilledSprite fill = foreground != null ? foreground.GetComponent<UIFilledSprite>() : null;
-			if (fill != null) fill.fillAmount = mValue;
 		}
 	}
 }

@@ -6,28 +6,24 @@ namespace UnityEngine
 	/// <summary>Fixed 1/30 s frames, summed in double so that 30 frames make a whole second.</summary>
 	public static class Time
 	{
-		static double sTime, sSinceLoad, sReal;
+		static double sTime, sSinceLoad;
 
 		public static float time { get { return (float)sTime; } }
 		public static float timeSinceLevelLoad { get { return (float)sSinceLoad; } internal set { sSinceLoad = value; } }
-		public static float realtimeSinceStartup { get { return (float)sReal; } }
 		public static int frameCount { get { return EnginePlayer.Frame; } }
 		public static float timeScale { get; set; } = 1f;
 		public static float deltaTime { get { return (1f / 30f) * timeScale; } }
-		public static float unscaledDeltaTime { get { return 1f / 30f; } }
 
 		internal static void Advance(float frameTime)
 		{
 			sTime += frameTime * timeScale;
 			sSinceLoad += frameTime * timeScale;
-			sReal += frameTime;
 		}
 
 		internal static void Reset()
 		{
 			sTime = 0;
 			sSinceLoad = 0;
-			sReal = 0;
 			timeScale = 1f;
 		}
 	}
@@ -36,9 +32,6 @@ namespace UnityEngine
 	{
 		public int width { get; set; }
 		public int height { get; set; }
-		public int refreshRate { get; set; }
-
-		public override string ToString() { return width + " x " + height + " @ " + refreshRate + "Hz"; }
 	}
 
 	/// <summary>A 1920x1080 screen.</summary>
@@ -48,12 +41,9 @@ namespace UnityEngine
 
 		public static int width { get; private set; } = 1920;
 		public static int height { get; private set; } = 1080;
-		public static bool fullScreen { get; set; } = true;
 		public static bool lockCursor { get; set; }
-		public static bool showCursor { get; set; } = true;
-		public static float dpi { get { return 96f; } }
 
-		public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+		public static Resolution currentResolution { get { return new Resolution { width = width, height = height }; } }
 
 		/// <summary>Common sizes, smallest first, ending with 1920x1080.</summary>
 		public static Resolution[] resolutions
@@ -61,7 +51,7 @@ namespace UnityEngine
 			get
 			{
 				Resolution[] list = new Resolution[Sizes.GetLength(0)];
-				for (int i = 0; i < list.Length; i++) list[i] = new Resolution { width = Sizes[i, 0], height = Sizes[i, 1], refreshRate = 60 };
+				for (int i = 0; i < list.Length; i++) list[i] = new Resolution { width = Sizes[i, 0], height = Sizes[i, 1] };
 				return list;
 			}
 		}
@@ -70,18 +60,13 @@ namespace UnityEngine
 		{
 			Screen.width = width;
 			Screen.height = height;
-			fullScreen = fullscreen;
 		}
-
-		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate) { SetResolution(width, height, fullscreen); }
 
 		internal static void Reset()
 		{
 			width = 1920;
 			height = 1080;
-			fullScreen = true;
 			lockCursor = false;
-			showCursor = true;
 		}
 	}
 
@@ -96,8 +81,6 @@ namespace UnityEngine
 	{
 		public bool isDone { get; private set; }
 		public float progress { get { return isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; } = true;
 
 		internal void Complete() { isDone = true; }
 	}
@@ -106,7 +89,6 @@ namespace UnityEngine
 	{
 		public static string loadedLevelName { get; internal set; } = "";
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 
 		/// <summary>Loads at the end of the current frame.</summary>
@@ -133,9 +115,7 @@ namespace UnityEngine
 	public static class Debug
 	{
 		public static void Log(object message) { Console.WriteLine(message); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
-		public static void LogWarning(object message, Object context) { LogWarning(message); }
 		public static void LogError(object message) { Console.WriteLine("Error: " + message); }
 		public static void LogError(object message, Object context) { LogError(message); }
 		/// <summary>Message and stack, without the stand-in's reflection frames.</summary>
@@ -145,6 +125,5 @@ namespace UnityEngine
 			string stack = string.Join("\n", Array.FindAll(frames, f => !f.TrimStart().StartsWith("at System.Reflection.")));
 			LogError(exception.GetType().Name + ": " + exception.Message + "\n" + stack.TrimEnd());
 		}
-		public static void LogException(Exception exception, Object context) { LogException(exception); }
 	}
 }

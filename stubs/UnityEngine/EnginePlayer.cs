@@ -87,11 +87,6 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- frames
 
-		public static void RunFrames(int n)
-		{
-			for (int i = 0; i < n; i++) RunFrame();
-		}
-
 		/// <summary>Starts due, Update, coroutines, LateUpdate, OnGUI, end-of-frame coroutines, destroys, pending level load.</summary>
 		public static void RunFrame()
 		{
@@ -124,7 +119,7 @@ namespace UnityEngine
 			b.mStarted = true;
 			sStartQueue.Remove(b);
 			object r = Messages.CallLifecycle(b, "Start");
-			if (r is IEnumerator e && b.mLive && !b.mDestroyed) StartCoroutine(b, e, "Start");
+			if (r is IEnumerator e && b.mLive && !b.mDestroyed) StartCoroutine(b, e);
 		}
 
 		static void Dispatch(string message)
@@ -139,9 +134,9 @@ namespace UnityEngine
 
 		// ---------------------------------------------------------------- coroutines
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
-			Coroutine co = new Coroutine { mOwner = owner, mRoutine = routine, mMethodName = methodName };
+			Coroutine co = new Coroutine { mOwner = owner };
 			if (routine == null) { co.mDone = true; return co; }
 			if (owner.mDestroyed || owner.gameObject == null || !owner.gameObject.mInLevel || !owner.gameObject.activeInHierarchy)
 			{
@@ -406,8 +401,6 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour mOwner;
-		internal IEnumerator mRoutine;
-		internal string mMethodName;
 		internal readonly Stack<IEnumerator> mStack = new Stack<IEnumerator>();
 		internal object mWait;
 		internal float mResumeAt;
@@ -470,18 +463,6 @@ namespace UnityEngine
 			}
 			else return false;
 			return true;
-		}
-
-		internal static object Call(MonoBehaviour target, string name, object value)
-		{
-			MethodInfo[] candidates = Find(target.GetType(), name);
-			MethodInfo m = Array.Find(candidates, x => x.GetParameters().Length == (value == null ? 0 : 1));
-			if (m == null)
-			{
-				Debug.LogError("Method " + name + " not found on " + target.GetType().Name);
-				return null;
-			}
-			return Invoke(target, m, value == null ? null : new[] { value });
 		}
 
 		static object Invoke(MonoBehaviour target, MethodInfo m, object[] args)

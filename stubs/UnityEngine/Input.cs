@@ -42,7 +42,6 @@ namespace UnityEngine
 			public bool Held(T item) { return mDown.Contains(item) || mHeld.Contains(item); }
 			public bool Down(T item) { return mDown.Contains(item); }
 			public bool Up(T item) { return mUp.Contains(item); }
-			public bool Any { get { return mDown.Count > 0; } }
 			public void Clear() { mQueued.Clear(); mDown.Clear(); mUp.Clear(); mHeld.Clear(); }
 		}
 
@@ -82,24 +81,15 @@ namespace UnityEngine
 			mousePosition = Vector3.zero;
 		}
 
-		public static bool GetKey(KeyCode key) { return sKeys.Held(key) || (key >= KeyCode.Mouse0 && sMouse.Held(key - KeyCode.Mouse0)); }
 		public static bool GetKeyDown(KeyCode key) { return sKeys.Down(key) || (key >= KeyCode.Mouse0 && sMouse.Down(key - KeyCode.Mouse0)); }
-		public static bool GetKeyUp(KeyCode key) { return sKeys.Up(key) || (key >= KeyCode.Mouse0 && sMouse.Up(key - KeyCode.Mouse0)); }
 
 		/// <summary>Unknown button names read false.</summary>
 		public static bool GetButton(string buttonName) { return sButtons.Held(buttonName); }
 		public static bool GetButtonDown(string buttonName) { return sButtons.Down(buttonName); }
-		public static bool GetButtonUp(string buttonName) { return sButtons.Up(buttonName); }
 
 		public static float GetAxis(string axisName) { return sAxes.TryGetValue(axisName, out float v) ? v : 0f; }
-		public static float GetAxisRaw(string axisName) { return GetAxis(axisName); }
 
-		public static bool GetMouseButton(int button) { return sMouse.Held(button); }
 		public static bool GetMouseButtonDown(int button) { return sMouse.Down(button); }
 		public static bool GetMouseButtonUp(int button) { return sMouse.Up(button); }
-
-		public static bool anyKey { get { return sKeys.Any || sButtons.Any || sMouse.Any; } }
-		public static bool anyKeyDown { get { return anyKey; } }
-		public static int touchCount { get { return 0; } }
 	}
 }

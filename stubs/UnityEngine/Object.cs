@@ -17,8 +17,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return mName; } set { mName = value; } }
 
-		public int GetInstanceID() { return mId; }
-
 		static bool IsNull(Object o) { return (object)o == null || o.mDestroyed; }
 
 		/// <summary>A destroyed object compares equal to null and converts to false, as in the engine.</summary>
@@ -61,7 +59,6 @@ namespace UnityEngine
 		public static void Destroy(Object obj) { EnginePlayer.ScheduleDestroy(obj, 0f); }
 		public static void Destroy(Object obj, float t) { EnginePlayer.ScheduleDestroy(obj, t); }
 		public static void DestroyImmediate(Object obj) { EnginePlayer.DestroyNow(obj); }
-		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) { EnginePlayer.DestroyNow(obj); }
 
 		/// <summary>Keeps the object's root across LoadLevel.</summary>
 		public static void DontDestroyOnLoad(Object target)
@@ -69,28 +66,6 @@ namespace UnityEngine
 			GameObject go = target as GameObject ?? (target as Component)?.gameObject;
 			if (go != null) go.transform.root.gameObject.mKeep = true;
 		}
-
-		public static Object[] FindObjectsOfType(Type type)
-		{
-			List<Object> found = new List<Object>();
-			foreach (GameObject go in EnginePlayer.LevelObjects)
-			{
-				if (!go.activeInHierarchy) continue;
-				if (type.IsInstanceOfType(go)) found.Add(go);
-				foreach (Component c in go.mComponents) if (type.IsInstanceOfType(c)) found.Add(c);
-			}
-			return found.ToArray();
-		}
-
-		public static T[] FindObjectsOfType<T>() where T : Object { return Array.ConvertAll(FindObjectsOfType(typeof(T)), o => (T)o); }
-
-		public static Object FindObjectOfType(Type type)
-		{
-			Object[] all = FindObjectsOfType(type);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 	}
 
 	public enum SendMessageOptions { RequireReceiver = 0, DontRequireReceiver = 1 }
@@ -100,26 +75,18 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Field)]
 	public sealed class SerializeField : Attribute { }
 
-	[AttributeUsage(AttributeTargets.Field)]
-	public sealed class HideInInspector : Attribute { }
-
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class AddComponentMenu : Attribute
 	{
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
-		public string componentMenu { get; private set; }
+		public AddComponentMenu(string menuName) { }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
 	public sealed class RequireComponent : Attribute
 	{
 		public Type m_Type0;
-		public Type m_Type1;
-		public Type m_Type2;
 
 		public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2) : this(requiredComponent) { m_Type1 = requiredComponent2; }
-		public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) : this(requiredComponent, requiredComponent2) { m_Type2 = requiredComponent3; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class)]
@@ -140,11 +107,6 @@ namespace UnityEngine
 
 		/// <summary>A new object is an active root in the level.</summary>
 		public GameObject(string name) : this(name, false) { EnginePlayer.Register(this); }
-
-		public GameObject(string name, params Type[] components) : this(name)
-		{
-			foreach (Type t in components) AddComponent(t);
-		}
 
 		/// <summary>Object outside the level (a loaded asset, or a copy under construction).</summary>
 		internal GameObject(string name, bool asset)
@@ -201,8 +163,8 @@ namespace UnityEngine
 			if (componentType == typeof(Transform)) return mTransform;
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 			{
-				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && !t.IsAbstract && GetComponent(t) == null) AddWithRequirements(t, notify);
+				Type t = req.m_Type0;
+				if (t != null && !t.IsAbstract && GetComponent(t) == null) AddWithRequirements(t, notify);
 			}
 			Component c = AddComponentRaw(componentType);
 			if (notify) EnginePlayer.ComponentAdded(c);
@@ -221,14 +183,6 @@ namespace UnityEngine
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 
-		public Component GetComponent(string type)
-		{
-			foreach (Component c in mComponents) if (c.GetType().Name == type) return c;
-			return null;
-		}
-
-		public Component[] GetComponents(Type type) { return mComponents.FindAll(type.IsInstanceOfType).ToArray(); }
-
 		public T[] GetComponents<T>()
 		{
 			List<T> found = new List<T>();
@@ -243,8 +197,6 @@ namespace UnityEngine
 			if (includeInactive || activeInHierarchy) mTransform.CollectComponents(type, includeInactive, found);
 			return found.ToArray();
 		}
-
-		public Component[] GetComponentsInChildren(Type type) { return GetComponentsInChildren(type, false); }
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive)
 		{
@@ -261,24 +213,10 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T)); }
 
-		public T GetComponentInParent<T>()
-		{
-			for (Transform t = mTransform; t != null; t = t.parent)
-			{
-				if (!t.gameObject.activeInHierarchy) continue;
-				T c = t.gameObject.GetComponent<T>();
-				if (c != null) return c;
-			}
-			return default(T);
-		}
-
 		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Animation animation { get { return GetComponent<Animation>(); } }
-		public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-		public Light light { get { return GetComponent<Light>(); } }
-		public ParticleSystem particleSystem { get { return GetComponent<ParticleSystem>(); } }
 
 		/// <summary>Calls the named method on every script of this object (private ones too) if the object is active.</summary>
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
@@ -291,18 +229,6 @@ namespace UnityEngine
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		/// <summary>SendMessage to this object and every active descendant.</summary>
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			bool received = false;
-			foreach (MonoBehaviour mb in GetComponentsInChildren<MonoBehaviour>())
-				if (!mb.mDestroyed && Messages.Send(mb, methodName, parameter)) received = true;
-			if (!received && options == SendMessageOptions.RequireReceiver)
-				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 		}
 
 		/// <summary>First active object of that name in the level; "A/B" walks a path of names.</summary>
@@ -326,22 +252,6 @@ namespace UnityEngine
 			for (int i = path.Length - 1; i >= 0; i--, t = t.parent)
 				if (t == null || t.name != path[i]) return false;
 			return !fromRoot || t == null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			GameObject[] all = FindGameObjectsWithTag(tag);
-			return all.Length > 0 ? all[0] : null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in EnginePlayer.LevelObjects)
-				if (go.tag == tag && go.activeInHierarchy) found.Add(go);
-			return found.ToArray();
 		}
 	}
 
@@ -377,40 +287,15 @@ namespace UnityEngine
 			set { if (mGameObject != null) mGameObject.name = value; else base.name = value; }
 		}
 
-		public string tag { get { return mGameObject.tag; } set { mGameObject.tag = value; } }
-		public bool CompareTag(string tag) { return mGameObject.tag == tag; }
-
 		public Renderer renderer { get { return mGameObject.renderer; } }
 		public Collider collider { get { return mGameObject.collider; } }
 		public Camera camera { get { return mGameObject.camera; } }
 		public Animation animation { get { return mGameObject.animation; } }
-		public AudioSource audio { get { return mGameObject.audio; } }
-		public Light light { get { return mGameObject.light; } }
-		public ParticleSystem particleSystem { get { return mGameObject.particleSystem; } }
 
-		public Component GetComponent(Type type) { return mGameObject.GetComponent(type); }
 		public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
-		public Component GetComponent(string type) { return mGameObject.GetComponent(type); }
-		public Component[] GetComponents(Type type) { return mGameObject.GetComponents(type); }
 		public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
-		public Component GetComponentInChildren(Type type) { return mGameObject.GetComponentInChildren(type); }
 		public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
-		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return mGameObject.GetComponentsInChildren(type, includeInactive); }
 		public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
-		public T GetComponentInParent<T>() { return mGameObject.GetComponentInParent<T>(); }
-
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			mGameObject.SendMessage(methodName, value, options);
-		}
-
-		public void SendMessage(string methodName, SendMessageOptions options) { mGameObject.SendMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-		{
-			mGameObject.BroadcastMessage(methodName, parameter, options);
-		}
 
 		/// <summary>Copies an engine component's own fields into a fresh copy (Instantiate), remapping object references;
 		/// scripts are copied field by field elsewhere.</summary>
@@ -440,8 +325,6 @@ namespace UnityEngine
 				if (this is MonoBehaviour mb) EnginePlayer.Refresh(mb);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return mEnabled && mGameObject != null && mGameObject.mInLevel && mGameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -450,19 +333,6 @@ namespace UnityEngine
 		internal bool mLive;
 		internal bool mStarted;
 
-		public Coroutine StartCoroutine(IEnumerator routine) { return EnginePlayer.StartCoroutine(this, routine, null); }
-
-		public Coroutine StartCoroutine(string methodName, object value = null)
-		{
-			object r = Messages.Call(this, methodName, value);
-			return r is IEnumerator e ? EnginePlayer.StartCoroutine(this, e, methodName) : null;
-		}
-
-		public void StopCoroutine(string methodName) { EnginePlayer.StopCoroutines(this, c => c.mMethodName == methodName); }
-		public void StopCoroutine(IEnumerator routine) { EnginePlayer.StopCoroutines(this, c => c.mRoutine == routine); }
-		public void StopCoroutine(Coroutine routine) { EnginePlayer.StopCoroutines(this, c => c == routine); }
-		public void StopAllCoroutines() { EnginePlayer.StopCoroutines(this, c => true); }
-
-		public static void print(object message) { Debug.Log(message); }
+		public Coroutine StartCoroutine(IEnumerator routine) { return EnginePlayer.StartCoroutine(this, routine); }
 	}
 }

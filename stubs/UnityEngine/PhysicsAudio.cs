@@ -8,7 +8,6 @@ namespace UnityEngine
 	public class Collider : Component
 	{
 		public bool enabled = true;
-		public bool isTrigger;
 
 		/// <summary>World-space axis-aligned box.</summary>
 		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
@@ -17,7 +16,7 @@ namespace UnityEngine
 		{
 			hitInfo = new RaycastHit();
 			if (!bounds.IntersectRay(ray, out float d) || d > maxDistance) return false;
-			hitInfo = new RaycastHit { point = ray.GetPoint(d), normal = -ray.direction, distance = d, collider = this };
+			hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = this };
 			return true;
 		}
 	}
@@ -50,7 +49,6 @@ namespace UnityEngine
 	{
 		public const int IgnoreRaycastLayer = 1 << 2;
 		public const int DefaultRaycastLayers = ~IgnoreRaycastLayer;
-		public const int AllLayers = ~0;
 
 		public static RaycastHit[] RaycastAll(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
 		{
@@ -71,28 +69,15 @@ namespace UnityEngine
 			hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
 			return hits.Length > 0;
 		}
-
-		public static bool Raycast(Ray ray, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return RaycastAll(ray, distance, layerMask).Length > 0;
-		}
-
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers)
-		{
-			return Raycast(new Ray(origin, direction), out hitInfo, distance, layerMask);
-		}
 	}
 
 	public enum WrapMode { Default = 0, Once = 1, Clamp = 1, Loop = 2, PingPong = 4, ClampForever = 8 }
 
 	public enum PlayMode { StopSameLayer = 0, StopAll = 4 }
 
-	public enum QueueMode { CompleteOthers = 0, PlayNow = 2 }
-
 	public class AnimationClip : Object
 	{
 		public float length;
-		public float frameRate = 30f;
 		public WrapMode wrapMode;
 	}
 
@@ -106,7 +91,6 @@ namespace UnityEngine
 		public string name { get; set; }
 		public AnimationClip clip { get; set; }
 		public bool enabled { get; set; }
-		public float weight { get; set; }
 		public int layer { get; set; }
 		public WrapMode wrapMode { get; set; }
 
@@ -125,11 +109,9 @@ namespace UnityEngine
 			set { mTime = value; mSince = enabled ? Time.time : -1f; }
 		}
 
-		public float normalizedTime { get { return length > 0f ? time / length : 0f; } set { time = value * length; } }
-
 		internal bool playing { get { return enabled && length > 0f && (wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || time < length); } }
 
-		internal void Start() { enabled = true; weight = 1f; mTime = 0f; mSince = Time.time; }
+		internal void Start() { enabled = true; mTime = 0f; mSince = Time.time; }
 		internal void Stop() { mTime = time; enabled = false; mSince = -1f; }
 
 		internal AnimationState Copy() { return (AnimationState)MemberwiseClone(); }
@@ -141,7 +123,6 @@ namespace UnityEngine
 		Dictionary<string, AnimationState> mStates = new Dictionary<string, AnimationState>();
 
 		public AnimationClip clip;
-		public bool playAutomatically = true;
 		public WrapMode wrapMode;
 
 		public AnimationState this[string name] { get { return State(name); } }
@@ -156,18 +137,9 @@ namespace UnityEngine
 			return s;
 		}
 
-		public void AddClip(AnimationClip clip, string newName)
-		{
-			mStates[newName] = new AnimationState { name = newName, clip = clip, wrapMode = clip.wrapMode };
-		}
-
-		public AnimationClip GetClip(string name) { return mStates.TryGetValue(name, out AnimationState s) ? s.clip : null; }
-
 		public bool isPlaying { get { foreach (AnimationState s in mStates.Values) if (s.playing) return true; return false; } }
 
 		public bool IsPlaying(string name) { return mStates.TryGetValue(name, out AnimationState s) && s.playing; }
-
-		public bool Play() { return clip != null && Play(clip.name); }
 
 		public bool Play(string animation, PlayMode mode = PlayMode.StopSameLayer)
 		{
@@ -182,8 +154,6 @@ namespace UnityEngine
 
 		public void Stop() { foreach (AnimationState s in mStates.Values) s.Stop(); }
 
-		public void Stop(string name) { if (mStates.TryGetValue(name, out AnimationState s)) s.Stop(); }
-
 		public IEnumerator GetEnumerator() { return new List<AnimationState>(mStates.Values).GetEnumerator(); }
 
 		internal override void CopyEngineState(Component source, Func<object, object> remap)
@@ -197,9 +167,6 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		public float length;
-		public int frequency = 44100;
-		public int channels = 2;
-		public bool isReadyToPlay { get { return true; } }
 	}
 
 	/// <summary>Plays for the clip's length in game time (or forever when looping); a blank clip never plays.</summary>
@@ -211,10 +178,7 @@ namespace UnityEngine
 		public float volume = 1f;
 		public float pitch = 1f;
 		public bool loop;
-		public bool mute;
-		public bool playOnAwake = true;
 		public float minDistance = 1f;
-		public float maxDistance = 500f;
 
 		public bool isPlaying
 		{
@@ -225,11 +189,7 @@ namespace UnityEngine
 			}
 		}
 
-		public float time { get { return isPlaying ? ((Time.time - mPlayStart) * Math.Abs(pitch)) % clip.length : 0f; } }
-
 		public void Play() { mPlayStart = Time.time; }
-		public void Stop() { mPlayStart = -1f; }
-		public void Pause() { mPlayStart = -1f; }
 
 		/// <summary>A one-shot sound does not change what the source itself plays.</summary>
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f) { }

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
-
 	/// <summary>Perspective or orthographic projection through the camera's transform onto its screen rect.</summary>
 	public class Camera : Behaviour
 	{
@@ -13,11 +11,7 @@ namespace UnityEngine
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public float nearClipPlane = 0.3f;
-		public float farClipPlane = 1000f;
-		public float depth;
-		public int cullingMask = -1;
 		public Color backgroundColor = new Color(0.19215687f, 0.3019608f, 0.4745098f, 0f);
-		public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
 		public Rect rect = new Rect(0f, 0f, 1f, 1f);
 
 		/// <summary>The first enabled camera on an active object tagged MainCamera.</summary>
@@ -35,24 +29,7 @@ namespace UnityEngine
 			}
 		}
 
-		public static Camera[] allCameras
-		{
-			get
-			{
-				List<Camera> list = new List<Camera>();
-				foreach (GameObject go in EnginePlayer.LevelObjects)
-				{
-					if (!go.activeInHierarchy) continue;
-					Camera c = go.GetComponent<Camera>();
-					if (c != null && c.enabled) list.Add(c);
-				}
-				return list.ToArray();
-			}
-		}
-
 		public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
-		public float pixelWidth { get { return pixelRect.width; } }
-		public float pixelHeight { get { return pixelRect.height; } }
 		public float aspect { get { Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; } }
 
 		float HalfHeightAt(float distance)
@@ -91,7 +68,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position) { return ViewportToScreenPoint(WorldToViewportPoint(position)); }
-		public Vector3 ScreenToWorldPoint(Vector3 position) { return ViewportToWorldPoint(ScreenToViewportPoint(position)); }
 
 		/// <summary>Ray from the near plane through the viewport point.</summary>
 		public Ray ViewportPointToRay(Vector3 position)
@@ -122,30 +98,22 @@ namespace UnityEngine
 	{
 		Dictionary<string, Color> mColors = new Dictionary<string, Color>();
 		Dictionary<string, float> mFloats = new Dictionary<string, float>();
-		Dictionary<string, Texture> mTextures = new Dictionary<string, Texture>();
 
 		public Shader shader;
 
 		public Material() { }
-		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : ""; }
 		public Material(Material source) { CopyPropertiesFromMaterial(source); shader = source.shader; name = source.name; }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
-		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
 		public void SetColor(string propertyName, Color color) { mColors[propertyName] = color; }
 		public Color GetColor(string propertyName) { return mColors.TryGetValue(propertyName, out Color c) ? c : Color.white; }
 		public void SetFloat(string propertyName, float value) { mFloats[propertyName] = value; }
-		public float GetFloat(string propertyName) { return mFloats.TryGetValue(propertyName, out float v) ? v : 0f; }
-		public void SetTexture(string propertyName, Texture texture) { mTextures[propertyName] = texture; }
-		public Texture GetTexture(string propertyName) { return mTextures.TryGetValue(propertyName, out Texture t) ? t : null; }
-		public bool HasProperty(string propertyName) { return mColors.ContainsKey(propertyName) || mFloats.ContainsKey(propertyName) || mTextures.ContainsKey(propertyName); }
 
 		public void CopyPropertiesFromMaterial(Material source)
 		{
 			mColors = new Dictionary<string, Color>(source.mColors);
 			mFloats = new Dictionary<string, float>(source.mFloats);
-			mTextures = new Dictionary<string, Texture>(source.mTextures);
 		}
 
 		internal override Object CloneObject()
@@ -167,13 +135,9 @@ namespace UnityEngine
 		public bool castShadows = true;
 		public bool receiveShadows = true;
 
-		public bool isVisible { get { return false; } }
-		public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
-
 		public Material sharedMaterial
 		{
 			get { return mMaterials.Length > 0 ? mMaterials[0] : null; }
-			set { mMaterials = new[] { value }; mInstanced = false; }
 		}
 
 		/// <summary>This renderer's own copy of its material, made on first use, as the engine does.</summary>
@@ -191,23 +155,6 @@ namespace UnityEngine
 				return sharedMaterial;
 			}
 			set { mMaterials = new[] { value }; mInstanced = false; }
-		}
-
-		public Material[] sharedMaterials { get { return (Material[])mMaterials.Clone(); } set { mMaterials = (Material[])value.Clone(); mInstanced = false; } }
-
-		public Material[] materials
-		{
-			get
-			{
-				if (!mInstanced)
-				{
-					for (int i = 0; i < mMaterials.Length; i++)
-						if (mMaterials[i] != null) mMaterials[i] = new Material(mMaterials[i]) { name = mMaterials[i].name + " (Instance)" };
-					mInstanced = true;
-				}
-				return (Material[])mMaterials.Clone();
-			}
-			set { mMaterials = (Material[])value.Clone(); mInstanced = false; }
 		}
 
 		/// <summary>A copy shares the materials until it asks for its own.</summary>
@@ -229,16 +176,13 @@ namespace UnityEngine
 	{
 		Vector3[] mPositions = new Vector3[0];
 
-		public bool useWorldSpace = true;
 		public float startWidth = 1f;
 		public float endWidth = 1f;
 		public Color startColor = Color.white;
 		public Color endColor = Color.white;
 
-		public int positionCount { get { return mPositions.Length; } }
 		public void SetVertexCount(int count) { Array.Resize(ref mPositions, Math.Max(0, count)); }
 		public void SetPosition(int index, Vector3 position) { mPositions[index] = position; }
-		public Vector3 GetPosition(int index) { return mPositions[index]; }
 		public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
 		public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
 
@@ -249,46 +193,21 @@ namespace UnityEngine
 		}
 	}
 
-	public class ParticleSystem : Component
-	{
-		bool mPlaying;
-
-		public bool playOnAwake = true;
-		public bool loop = true;
-		public Color startColor = Color.white;
-
-		public bool isPlaying { get { return mPlaying; } }
-		public void Play() { mPlaying = true; }
-		public void Stop() { mPlaying = false; }
-		public void Pause() { mPlaying = false; }
-		public void Clear() { }
-	}
+	public class ParticleSystem : Component { }
 
 	public class Projector : Behaviour
 	{
 		// Blank art: a projector starts with a blank material, as a renderer does.
 		public Material material = new Material();
-		public bool orthographic;
 		/// <summary>Size of the orthographic projection (the game spells it with a capital G).</summary>
 		public float orthoGraphicSize = 10f;
-		public float fieldOfView = 60f;
-		public float aspectRatio = 1f;
-		public float nearClipPlane = 0.1f;
-		public float farClipPlane = 100f;
-		public int ignoreLayers;
 	}
 
 	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
 
-	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-
 	public class Light : Behaviour
 	{
-		public LightType type = LightType.Point;
 		public LightShadows shadows;
-		public Color color = Color.white;
-		public float intensity = 1f;
-		public float range = 10f;
 	}
 
 	public class Texture : Object
@@ -297,17 +216,12 @@ namespace UnityEngine
 		public virtual int height { get; set; }
 	}
 
-	public class Texture2D : Texture
-	{
-		public Texture2D() { }
-		public Texture2D(int width, int height) { this.width = width; this.height = height; }
-	}
+	public class Texture2D : Texture { }
 
 	/// <summary>A movie that plays for its duration in game time; a blank one has length 0 and never plays.</summary>
 	public class MovieTexture : Texture
 	{
 		float mPlayStart = -1f;
-		float mPausedAt = -1f;
 
 		public float duration;
 		public bool loop;
@@ -316,9 +230,7 @@ namespace UnityEngine
 		public bool isReadyToPlay { get { return true; } }
 		public bool isPlaying { get { return mPlayStart >= 0f && duration > 0f && (loop || Time.time - mPlayStart < duration); } }
 
-		public void Play() { mPlayStart = Time.time - (mPausedAt >= 0f ? mPausedAt : 0f); mPausedAt = -1f; }
-		public void Pause() { if (isPlaying) mPausedAt = Time.time - mPlayStart; mPlayStart = -1f; }
-		public void Stop() { mPlayStart = -1f; mPausedAt = -1f; }
+		public void Play() { mPlayStart = Time.time; }
 	}
 
 	public enum ScaleMode { StretchToFill = 0, ScaleAndCrop = 1, ScaleToFit = 2 }
@@ -326,11 +238,7 @@ namespace UnityEngine
 	/// <summary>Immediate-mode GUI calls draw nothing.</summary>
 	public static class GUI
 	{
-		public static int depth { get; set; }
-		public static Color color { get; set; } = Color.white;
-
 		public static void DrawTexture(Rect position, Texture image) { }
-		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode) { }
 		public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend) { }
 	}
 }

@@ -11,7 +11,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		public string text { get; internal set; } = "";
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 		public override string ToString() { return text; }
 	}
 
@@ -32,8 +31,6 @@ namespace UnityEngine
 		internal static void ClearCache() { sCache.Clear(); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
-
-		public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
 
 		/// <summary>A view or text asset if the file exists; a missing text asset is null; any other missing asset is a
 		/// blank placeholder of the asked type named after the path.</summary>

@@ -35,14 +35,10 @@ namespace UnityEngine
 		/// <summary>World scale as the product of the local scales up the chain.</summary>
 		public Vector3 lossyScale { get { return mParent == null ? mLocalScale : Vector3.Scale(mParent.lossyScale, mLocalScale); } }
 
-		public Vector3 forward { get { return rotation * Vector3.forward; } set { rotation = Quaternion.LookRotation(value); } }
-		public Vector3 right { get { return rotation * Vector3.right; } }
-		public Vector3 up { get { return rotation * Vector3.up; } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
 
 		/// <summary>Re-parents keeping the world position, rotation and scale, as the engine's parent setter does.</summary>
 		public Transform parent { get { return mParent; } set { SetParent(value, true); } }
-
-		public void SetParent(Transform newParent) { SetParent(newParent, true); }
 
 		public void SetParent(Transform newParent, bool worldPositionStays)
 		{
@@ -74,45 +70,14 @@ namespace UnityEngine
 		static float Div(float a, float b) { return Math.Abs(b) < 1e-12f ? a : a / b; }
 
 		public Transform root { get { Transform t = this; while (t.mParent != null) t = t.mParent; return t; } }
-		public int childCount { get { return mChildren.Count; } }
 		public int GetChildCount() { return mChildren.Count; }
 		public Transform GetChild(int index) { return mChildren[index]; }
-		public int GetSiblingIndex() { return mParent != null ? mParent.mChildren.IndexOf(this) : 0; }
-
-		public bool IsChildOf(Transform parent)
-		{
-			for (Transform t = this; t != null; t = t.mParent) if (t == parent) return true;
-			return false;
-		}
-
-		/// <summary>Direct child by name; "A/B" walks down a path.</summary>
-		public Transform Find(string name)
-		{
-			Transform t = this;
-			foreach (string part in name.Split('/'))
-			{
-				Transform next = null;
-				foreach (Transform c in t.mChildren) if (c.name == part) { next = c; break; }
-				if (next == null) return null;
-				t = next;
-			}
-			return t;
-		}
-
-		public Transform FindChild(string name) { return Find(name); }
-
-		public void DetachChildren()
-		{
-			foreach (Transform c in mChildren.ToArray()) c.parent = null;
-		}
 
 		public Vector3 TransformPoint(Vector3 p)
 		{
 			Vector3 local = mLocalPosition + mLocalRotation * Vector3.Scale(mLocalScale, p);
 			return mParent == null ? local : mParent.TransformPoint(local);
 		}
-
-		public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
@@ -122,7 +87,6 @@ namespace UnityEngine
 		}
 
 		public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-		public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
 		/// <summary>Moves along the object's own axes unless Space.World is given.</summary>
 		public void Translate(Vector3 translation, Space relativeTo = Space.Self)
@@ -131,19 +95,6 @@ namespace UnityEngine
 		}
 
 		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) { Translate(new Vector3(x, y, z), relativeTo); }
-
-		public void Rotate(Vector3 eulerAngles, Space relativeTo = Space.Self)
-		{
-			Quaternion q = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self) mLocalRotation = mLocalRotation * q;
-			else rotation = q * rotation;
-		}
-
-		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) { Rotate(new Vector3(x, y, z), relativeTo); }
-
-		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp) { rotation = Quaternion.LookRotation(worldPosition - position, worldUp); }
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 
 		public IEnumerator GetEnumerator() { return mChildren.ToArray().GetEnumerator(); }
 
