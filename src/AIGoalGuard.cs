@@ -49,9 +49,8 @@ public class AIGoalGuard : AIGoal
 
 	public override bool CanBeAccomplished()
 	{
-		// Only actor guards pass this check, so a goal guarding a structure is never
-		// accomplishable.
-		if (_actor == null || !_actor.IsVisible)
+		// A hidden actor, or a goal with nothing to guard, is never accomplishable.
+		if (_actor != null ? !_actor.IsVisible : _structure == null)
 			return false;
 
 		List<Map.Cell> guardableArea = GetCellsInGuardArea();

@@ -229,4 +229,18 @@ public class CoreRulesTests
 		minotaur.TakeDamage(30, Constants.DamageType.Physical, true);
 		Assert.Contains("Carrying out goal Heal Minotaur", LogOf(() => monkAI.Think(decay)));
 	}
+
+	// The missions set Decay units to guard their structures as well as their heroes.
+	[Fact]
+	public void AGoalToGuardAStructureIsCarriedOut()
+	{
+		Play.Start("TestMap");
+		Play.Frames(30);
+		Actor skeleton = Play.UnitAt(15, 4);
+		Structure keep = Play.Manager.POIs.OfType<Structure>().First(p => p.FactionType == Constants.FactionType.Decay);
+		Play.Manager.Scene.SetGoal(skeleton, new AIGoalGuard(keep, 3));
+
+		Assert.Contains("Carrying out goal Guard " + keep.Name,
+			LogOf(() => ((AIAgent)skeleton.Controller).Think(Play.Manager.GetFaction(Constants.FactionType.Decay))));
+	}
 }
