@@ -50,9 +50,8 @@ public class AIGoalPatrol : AIGoal
 			_currentWaypoint = (_currentWaypoint + 1) % _waypoints.Length;
 		}
 
-		// Stopping at doneWaypoint skips it even when it is reachable, and with a single waypoint
-		// the agent never moves.
-		if (_currentWaypoint == doneWaypoint) {
+		// If no waypoint is reachable, the goal finishes without moving.
+		if (Agent.FindPath(_waypoints[_currentWaypoint]) == null) {
 			OnMoveFinished();
 			return;
 		}
