@@ -60,6 +60,7 @@ public class AnimatedPortraitController {
 		if (_currentGameObject != null) {
 			_currentGameObject.SetActiveRecursively(false);
 		}
+		_currentGameObject = null;
 
 		_camera.backgroundColor = Color.black;
 
