@@ -61,9 +61,9 @@ public class BezierCurve : Curve
     }
     _lengthDT = dt;
     _length = 0.0f;
-    // The sum covers samples from 0 to below 1, so the last piece before t = 1 can be left out.
-    for( float t = dt; t < 1.0f; t += dt ) {
-      _length += Vector3.Distance( ValueAt(t), ValueAt(t-dt) );
+    // The sum covers samples from 0 up to and including t = 1, so the last piece is counted.
+    for( float t = dt; t - dt < 1.0f; t += dt ) {
+      _length += Vector3.Distance( ValueAt(Mathf.Min(t, 1.0f)), ValueAt(t-dt) );
     }
     return _length;
   }
