@@ -32,13 +32,12 @@ namespace Bridaro.Common
         {
             if (null == theEvent)
             {
-                // The argument is still formatted for the log, so a null reference-type argument
-                // throws here even though nothing is invoked.
-                Logger.Spam("EventManager.Fire({0}) told to fire an event without subscribers", theArg.ToString());
+                // The argument is still formatted for the log even though nothing is invoked.
+                Logger.Spam("EventManager.Fire({0}) told to fire an event without subscribers", Convert.ToString(theArg));
                 return;
             }
 
-            Logger.Spam("EventManager.Fire({1}) firing {0}", theEvent.Method.Name, theArg.ToString());
+            Logger.Spam("EventManager.Fire({1}) firing {0}", theEvent.Method.Name, Convert.ToString(theArg));
             theEvent(theArg);
         }
 
@@ -46,13 +45,13 @@ namespace Bridaro.Common
         {
             if (null == theEvent)
             {
-                Logger.Spam("EventManager.Fire({0}, {1}) told to fire an event without subscribers", arg1.ToString(), arg2.ToString());
+                Logger.Spam("EventManager.Fire({0}, {1}) told to fire an event without subscribers", Convert.ToString(arg1), Convert.ToString(arg2));
                 return;
             }
 
             // Method.Name only names the last subscriber's method when several are combined, but
             // every subscriber is still invoked.
-            Logger.Spam("EventManager.Fire({1}, {2}) firing {0}", theEvent.Method.Name, arg1.ToString(), arg2.ToString());
+            Logger.Spam("EventManager.Fire({1}, {2}) firing {0}", theEvent.Method.Name, Convert.ToString(arg1), Convert.ToString(arg2));
             theEvent(arg1, arg2);
         }
     }
