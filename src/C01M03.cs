@@ -135,6 +135,7 @@ public class C01M03 : BaseScene {
   
 #region Statistic Overrides
   List<RespawnController> respawnController = new List<RespawnController>();
+  bool respawnControllerLoaded;
 #endregion
 #endregion
   
@@ -314,8 +315,8 @@ public class C01M03 : BaseScene {
            wwPoof.transform.parent = wildWorm02.GameObject.transform;                
            
            GameObject rhPoof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-           rhPoof.transform.position = fleshHorror01.GameObject.transform.position;
-           rhPoof.transform.parent = fleshHorror01.GameObject.transform;                
+           rhPoof.transform.position = wildWorm01.GameObject.transform.position;
+           rhPoof.transform.parent = wildWorm01.GameObject.transform;                
            
            GameObject fhPoof2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
            fhPoof2.transform.position = fleshHorror02.GameObject.transform.position;
@@ -327,10 +328,10 @@ public class C01M03 : BaseScene {
            
            AudioManager.Instance.playSound("map/teleporter/Unit_Appears", HBAudioType.SFX);
            
-           // fleshHorror01 is spawned twice here, matching the two poofs placed on it above.
+           // Each unit spawned here matches one of the poofs placed above.
            SpawnActor(fleshHorror01);
            SpawnActor(wildWorm02);
-           SpawnActor(fleshHorror01);
+           SpawnActor(wildWorm01);
            SpawnActor(fleshHorror02);
            SpawnActor(fleshHorror03);                                      
         });
@@ -596,6 +597,7 @@ public class C01M03 : BaseScene {
     // These units come back at ruin3 after dying, until forest 4 is entered (see
     // OnActorEnteredForest). Only the units listed here respawn. Load replaces this list with the
     // saved one.
+    if (!respawnControllerLoaded) {
     respawnController.Add(new RespawnController(wildWorm01, ruin3));
     respawnController.Add(new RespawnController(wildWorm02, ruin3));
     respawnController.Add(new RespawnController(fleshHorror01, ruin3));
@@ -604,6 +606,7 @@ public class C01M03 : BaseScene {
     respawnController.Add(new RespawnController(fleshHorror07, ruin3));
     respawnController.Add(new RespawnController(fleshHorror09, ruin3));
     respawnController.Add(new RespawnController(wildWorm07, ruin3));
+    }
   }
   
   protected override void OnSceneStart() {    
@@ -1562,6 +1565,7 @@ public class C01M03 : BaseScene {
                                       // Replaces the list built in Start. Entries come back in the
                                       // saved dictionary's enumeration order.
                                       respawnController.Clear();
+                                      respawnControllerLoaded = true;
       foreach (KeyValuePair<string, object> entry in _workList) {
         Dictionary<string, object> entryContent = (Dictionary<string, object>) entry.Value;
         RespawnController _rsp = new RespawnController();      

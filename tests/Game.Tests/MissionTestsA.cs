@@ -279,6 +279,34 @@ public class MissionTestsA
 	}
 
 	[Fact]
+	public void C01M03CrossingTheRiverRevealsEachHiddenUnitAcrossIt()
+	{
+		Play.Start("C01M03");
+		Assert.True(Until(PlayerMayAct));
+		// The swamp's warning stops the Paladin on its edge first.
+		Move(Unit(Constants.UnitType.Paladin), 4, 10);
+		Move(Unit(Constants.UnitType.Paladin), 4, 10);
+
+		Assert.Equal("STORY.C01M03.CROSSED_RIVER5.TRILLIAN", _read.Last());
+		Assert.All(new[] { "wildWorm01", "wildWorm02", "fleshHorror01", "fleshHorror02", "fleshHorror03" },
+			tag => Assert.True(Play.Manager.FindActorByTag(tag).IsActive, tag));
+	}
+
+	[Fact]
+	public void C01M03AQuickLoadKeepsTheSavedRespawnsOnly()
+	{
+		Func<int> respawns = () => ((System.Collections.IList)typeof(C01M03).GetField("respawnController",
+			System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Play.Manager.Scene)).Count;
+		Play.Start("C01M03");
+		Assert.True(Until(PlayerMayAct));
+		int saved = respawns();
+		Play.Do("button QuickSave", "frames 5", "button QuickLoad");
+		Assert.True(Until(PlayerMayAct));
+
+		Assert.Equal(saved, respawns());
+	}
+
+	[Fact]
 	public void C01M03ChallengeLiberatedTownTurnsItsDwarves()
 	{
 		Play.Start("C01M03Challenge");
