@@ -643,9 +643,11 @@ public class C01M05Challenge : BaseScene
 				}
 				else
 				{
-					// This branch does not change missionState, so the mission keeps playing after
-					// the council dialog even though the dragon survives.
+					// The mission is won even though the dragon survives; closing the last line
+					// calls MissionOver with a win.
 					PauseTurn();
+					
+					missionState = MissionStates.Won;
 					
 					QueueDialogText(StringTable.GetString("STORY.C01M05.NAME_COUNCIL"), 
 						StringTable.GetString("STORY.C01M05.WIN_&_DRAGON_NOT_DEFEATED1.COUNCIL"), 

@@ -77,12 +77,6 @@ public class MissionTestsB
 		Play.Do("cell " + from.x + " " + from.y, "rightcell " + target.x + " " + target.y, "frames " + frames);
 	}
 
-	static string MissionState()
-	{
-		return typeof(BaseScene).GetField("missionState", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-			.GetValue(Play.Manager.Scene).ToString();
-	}
-
 	[Theory]
 	[InlineData("C01M05", "STORY.C01M05.MISSION_START1.MAGE")]
 	[InlineData("C01M05Challenge", "CHALLENGE.C01M05.MISSION_START1.ENZO")]
@@ -195,7 +189,7 @@ public class MissionTestsB
 	}
 
 	[Fact]
-	public void C01M05ChallengeTheTowerGreetsTheFirstUnitAndEndsOnlyWithTheDragonDead()
+	public void C01M05ChallengeTheTowerGreetsTheFirstUnitAndTheNextOneWins()
 	{
 		Play.Start("C01M05Challenge");
 		Talk();
@@ -206,12 +200,11 @@ public class MissionTestsB
 		List<string> dialog = Talk();
 		Assert.Contains(dialog, line => line.EndsWith("DialogText: STORY.C01M05.COUNCIL_SOMEBODY_ENTERED1.TOWER"));
 
-		// The next unit in the tower ends the story, but with the dragon alive the mission goes on.
+		// The next unit in the tower wins the mission, with the dragon alive too.
 		Order(Unit(Constants.UnitType.Dwarf), Play.Cell(7, 20), Play.Cell(5, 20), 60);
 		dialog = Talk();
 		Assert.Contains(dialog, line => line.EndsWith("DialogText: STORY.C01M05.WIN_&_DRAGON_NOT_DEFEATED1.COUNCIL"));
-		Assert.Equal("Playing", MissionState());
-		Assert.False(Play.Manager.IsPaused);
+		Assert.True(Play.Shows("TextSprite: ui_hb_wins_text"));
 	}
 
 	[Fact]
