@@ -378,20 +378,22 @@ public class C01M06: BaseScene
 	}
 
 	/// <summary>
-	/// Taking town1 for the player lowers the gate once, with its dialog after a short delay. If
-	/// Decay takes it back, the gate rises again. The dialog flag stays set, so a later player
-	/// capture does not go through the lowering branch again.
+	/// Taking town1 for the player lowers the gate, with its dialog after a short delay the first
+	/// time. If Decay takes it back, the gate rises again. The dialog flag stays set, so a later
+	/// player capture lowers the gate again without the dialog.
 	/// </summary>
 	protected override void OnTownCaptured(Structure town, Constants.FactionType oldFaction, Constants.FactionType newFaction)
 	{
 		if(town == town1)
 		{
-			if(newFaction == Constants.FactionType.Highborn && !gateDownDialogPlayed)
+			if(newFaction == Constants.FactionType.Highborn)
 			{
 				gate.IsActive = false;
 				gateModel.GetComponent<MeshRenderer>().renderer.enabled = false;
 				AudioManager.Instance.playSound("poi/gate/Gate01", HBAudioType.SFX);
+				bool playGateDialog = !gateDownDialogPlayed;
 				gateDownDialogPlayed = true;
+				if(playGateDialog)
 				DelayedTrigger.Execute(.25f, delegate()
 				{
 					PauseTurn();
@@ -428,6 +430,8 @@ public class C01M06: BaseScene
 
         if (town == town2 && newFaction == Constants.FactionType.Decay)
             libraryCaptured = false;
+        else if (town == town2 && newFaction == Constants.FactionType.Highborn)
+            libraryCaptured = true;
 	}
 
 	/// <summary>
