@@ -117,6 +117,7 @@ public class C01M07 : BaseScene
             // The Town1Captured state is set when town2 is taken. The state names do not match the
             // town fields.
             case LevelStates.Town1Captured:
+                levelState = LevelStates.None;
                 DelayedTrigger.Execute(0.25f, delegate
                 {
                     // Each hidden unit is moved to the nearest open cell before it is spawned, so
