@@ -166,13 +166,13 @@ public class C01M08 : BaseScene {
 		}
 		
 		/// <summary>
-		/// Puts the actor back in play with fresh stats at home. It does not call NearestOpenCell,
-		/// so the home cell may already be taken when this runs.
+		/// Puts the actor back in play with fresh stats on the map cell at home, or the nearest
+		/// open cell when it is taken.
 		/// </summary>
 		public void Respawn() {
 			isDead = false;
 			actor.ResetStats();
-			actor.CellPosition = home;
+			actor.SetCellPosition( home.x, home.y );
 			actor.IsActive = true;
 		}
 	}
@@ -460,8 +460,10 @@ public class C01M08 : BaseScene {
 		}
 		
 		// Every path that does not end the mission reaches this line. The turn resumes after any
-		// dialog, even when a case has already resumed it or has just paused it.
-		ResumeTurn();
+		// dialog, except while the startup chain or the castle pan is still running.
+		if( levelState != LevelStates.Startup2 && levelState != LevelStates.Startup3 && levelState != LevelStates.AllTownsCaptured ) {
+			ResumeTurn();
+		}
 	}
 		
 	/// <summary>
