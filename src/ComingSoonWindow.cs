@@ -40,15 +40,14 @@ public class ComingSoonWindow : MonoBehaviour {
 	/// </summary>
 	void Awake() {
 		RootWindow = this.gameObject;
+		DialogText = GetComponentInChildren<UILabel>();
 
-		IsActive = false;
-	}
-
-	void Start() {
 		// GameObject.Find returns only active objects, so BackgroundShade must be active in the
-		// scene when Start runs.
+		// scene when Awake runs.
 		BackgroundShade = GameObject.Find("BackgroundShade");
 		BackgroundShade.SetActiveRecursively(false);
+
+		IsActive = false;
 	}
 
 	/// <summary>
@@ -99,7 +98,11 @@ public class ComingSoonWindow : MonoBehaviour {
         RootWindow.SetActiveRecursively(true);
         BackgroundShade.SetActiveRecursively(true);
 		
-		JSUIEventProxy proxy = BackgroundShade.AddComponent<JSUIEventProxy>();
+		JSUIEventProxy proxy = BackgroundShade.GetComponent<JSUIEventProxy>();
+		if(proxy == null) {
+			proxy = BackgroundShade.AddComponent<JSUIEventProxy>();
+		}
+		proxy.Click -= ComingSoonWindow_Click;
 		proxy.Click += ComingSoonWindow_Click;		
 	}
 	#endregion
