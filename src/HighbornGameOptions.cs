@@ -102,6 +102,8 @@ public class HighbornGameOptions
 
     private static Light MainLight { get; set; }
 
+    private static Dictionary<AudioSource, float> AmbientNormalizedVolumes = new Dictionary<AudioSource, float>();
+
     /// <summary>
     /// Pushes the current options to Unity and the audio manager, then saves them. Antialiasing is
     /// set only when includeDangerousOptions is true.
@@ -128,7 +130,10 @@ public class HighbornGameOptions
             if (lights != null) {
                 var lightMapping = Utility.FindChildObject(lights, "Lightmapping");
                 if (    lightMapping    != null) {
-                    MainLight = Utility.FindChildObject(lightMapping,"MainLight").GetComponent<Light>();
+                    var mainLightObject = Utility.FindChildObject(lightMapping,"MainLight");
+                    if (mainLightObject != null) {
+                        MainLight = mainLightObject.GetComponent<Light>();
+                    }
                 }
             }
         }
@@ -151,11 +156,20 @@ public class HighbornGameOptions
         var ambientSounds = GameObject.Find("AmbientSounds");
         if (ambientSounds != null) {
             var audioSources = ambientSounds.GetComponentsInChildren<AudioSource>();
+            var oldLevel = masterVolume*sfxVolume;
+            var normalizedVolumes = new Dictionary<AudioSource, float>();
             foreach (var source in audioSources) {
-                var normalizedValue = source.volume/(masterVolume*sfxVolume);
+                float normalizedValue;
+                if (oldLevel > 0f) {
+                    normalizedValue = source.volume/oldLevel;
+                } else if (!AmbientNormalizedVolumes.TryGetValue(source, out normalizedValue)) {
+                    normalizedValue = source.volume;
+                }
+                normalizedVolumes[source] = normalizedValue;
                 source.volume = normalizedValue*AudioManager.Instance.AudioLevels[HBAudioType.Master]*
                                 AudioManager.Instance.AudioLevels[HBAudioType.SFX];
             }
+            AmbientNormalizedVolumes = normalizedVolumes;
         }
 
         // Saved after applying so the file matches what is in effect. Only the resolution flag is
@@ -175,7 +189,11 @@ public class HighbornGameOptions
                 var lightMapping = Utility.FindChildObject(lights, "Lightmapping");
                 if (lightMapping != null)
                 {
-                    MainLight = Utility.FindChildObject(lightMapping, "MainLight").GetComponent<Light>();
+                    var mainLightObject = Utility.FindChildObject(lightMapping, "MainLight");
+                    if (mainLightObject != null)
+                    {
+                        MainLight = mainLightObject.GetComponent<Light>();
+                    }
                 }
             }
         }
