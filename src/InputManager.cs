@@ -80,9 +80,9 @@ public class InputManager : MonoBehaviour {
   ////////////////////////////////////////////////
   private void OnApplicationPause(bool flag) {
     Logger.Spam("InputManager.OnApplicationPause() flag = {0} @ {1}", flag, DateTime.Now);
-    // Pause passes true when pausing, so this inverts the focus meaning: paused sets IsTabbedOut
-    // false.
-    IsTabbedOut = !flag;
+    // Pause passes true when pausing, the opposite of the focus meaning: paused sets IsTabbedOut
+    // true.
+    IsTabbedOut = flag;
   }
 
   ////////////////////////////////////////////////
