@@ -126,10 +126,10 @@ public class Map : MonoBehaviour
 
    public Cell WorldToCellPosition(Vector3 world)
    {
-      int y = Mathf.FloorToInt(-1f * (world.z - CellHeight * height / 2) / CellHeight);
+      int y = Mathf.FloorToInt(-1f * (world.z + _offsetY - CellHeight * height / 2) / CellHeight);
       float offset = IsOffset(y) ? 1f : 0f;
       // The x axis is mirrored, to match the -Vector3.right used in CellToWorldPosition.
-      int x = Mathf.FloorToInt(width - ((world.x + ((CellWidth * width) / 2) + offset) / CellWidth));
+      int x = Mathf.FloorToInt(width - ((world.x + ((CellWidth * width) / 2) + offset + _offsetX) / CellWidth));
 
       // Before Awake fills Cells, the raw coordinates are returned without clamping and may lie
       // off the map.
@@ -185,7 +185,7 @@ public class Map : MonoBehaviour
       if (x != 0) //not at the left, check left for incoming edge
          neighbors.Add(GetCellIndex(x - 1, y));
       // Offset rows are one cell shorter on the right, so their last column is width - 2.
-      if (x2 < (offset ? width - 1 : width)) //don't go off the right
+      if (x2 < (offset ? width : width - 1)) //don't go off the right
       {
          if (y != 0) //not at the top, check upper right for incoming edges
             neighbors.Add(GetCellIndex(x2, y - 1));

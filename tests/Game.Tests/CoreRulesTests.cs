@@ -36,6 +36,25 @@ public class CoreRulesTests
 			Play.Cell(cell.x, cell.y)._terrainType = Map.TerrainType.Impassible;
 	}
 
+	// Every other row is shifted half a cell and is one cell shorter on the right: a row's cells
+	// are those reached from its first one by right neighbours.
+	[Fact]
+	public void CellsOnTheRightEdgeNeighbourTheSameCellsThatNeighbourThem()
+	{
+		Play.Start("TestMap");
+		Map map = Map.instance;
+		HashSet<int> cells = new HashSet<int>();
+		for (int y = 0; y < map.height; y++)
+			for (int index = y * map.width; cells.Add(index) && map.GetNeighborIndices(index).Contains(index + 1); index++) { }
+
+		foreach (int index in cells)
+			foreach (int neighbour in map.GetNeighborIndices(index))
+			{
+				Assert.Contains(neighbour, cells);
+				Assert.Contains(index, map.GetNeighborIndices(neighbour));
+			}
+	}
+
 	// TestMap: Highborn knights stand at (17..19, 21), nothing on (16, 21..23) or (17, 22).
 	[Fact]
 	public void MoveGoesAroundAnImpassableCellAndNotOntoItFarOrIntoAWalledInOne()
