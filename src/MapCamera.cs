@@ -250,9 +250,10 @@ public class MapCamera : MonoBehaviour, IInputDelegate
             CameraStateMachine.CurrentState = CameraState.Idle;
             if (_onFocusFinished != null)
             {
-                _onFocusFinished();
-                // Cleared after the call so FocusOn does not fire the same callback a second time.
+                FocusFinishedCallback onFinished = _onFocusFinished;
+                // Cleared before the call so FocusOn does not fire the same callback a second time.
                 _onFocusFinished = null;
+                onFinished();
             }
         }
     }
@@ -493,7 +494,9 @@ public class MapCamera : MonoBehaviour, IInputDelegate
         //Cleanup the last wait process
         if (_onFocusFinished != null)
         {
-            _onFocusFinished();
+            FocusFinishedCallback previous = _onFocusFinished;
+            _onFocusFinished = null;
+            previous();
         }
 
         _onFocusFinished = onFinished;
@@ -548,7 +551,7 @@ public class MapCamera : MonoBehaviour, IInputDelegate
     private void OnApplicationPause(bool flag)
     {
         Bridaro.Common.Logger.Spam("MapCamera.OnApplicationPause() flag = {0} @ {1}", flag, DateTime.Now);
-        IsTabbedOut = !flag;
+        IsTabbedOut = flag;
     }
 
     #region IInputDelegate implementation
