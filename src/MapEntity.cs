@@ -421,7 +421,7 @@ public class ActorList : List<Actor>
                 switch (faction)
                 {
                     case Constants.FactionType.None:
-                        return this.Count;
+                        return activeOnly ? this.FindAll(a => a.IsActive).Count : this.Count;
                     case Constants.FactionType.Highborn:
                     case Constants.FactionType.Decay:
                     case Constants.FactionType.Neutral:
