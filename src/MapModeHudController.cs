@@ -544,7 +544,7 @@ public class MapModeHudController : IDisposable
 
     private void OnCellLeftClicked_SpellAOESelection(Map.Cell cell)
     {
-        if (_lastCell == null)
+        if (_lastCell == null || Model.FriendlySelection == null)
         {
             return;
         }
