@@ -298,6 +298,7 @@ public class Structure : PointOfInterest
             if (Defenders == null)
             {
                 Defenders = Actor.CreateInstance(Constants.UnitType.PoiDefender);
+                Defenders.Killed += new Action<Actor>(OnDefenderKilled);
                 if (Defenders.HealthBar != null)
                 {
                     // A defender created here starts with its health bar hidden.
@@ -548,7 +549,7 @@ public class Structure : PointOfInterest
 				            DecayMaterialName = "Materials/Castle_Highborn_Red",
 				            SupportRange = 4
 				        };
-				// Each structure listens for its defender's death; Capture does not subscribe when
+				// Each structure listens for its defender's death; Capture also subscribes when
 				// it creates a replacement defender.
 				structure.Defenders.Killed += new Action<Actor>(structure.OnDefenderKilled);
 				return structure;
