@@ -208,6 +208,8 @@ public class C01M01 : BaseScene
                 // the camera pan to finish in OnCameraPanFinished, and this flag carries the
                 // request there.
                 case 3:
+                    if (minotaur.IsActive)
+                        break;
                     PauseTurn();
                     DelayedTrigger.Execute(0.5f, () => PanZoomToActor(minotaur));
                     spawningMinotaur = true;                    
