@@ -678,9 +678,9 @@ public class MapModeHudView : IMapModeHudView
             }
 
             hero = Model.FriendlySelection as Hero;
-            // This test lets spellNumber equal hero.Spells.Count through. Only the Count check in
-            // the earlier guard and the caller's indices limit that case.
-            if (spellNumber > hero.Spells.Count)
+            // This test stops any spellNumber at or beyond hero.Spells.Count before the list is
+            // indexed.
+            if (spellNumber >= hero.Spells.Count)
             {
                 return;
             }
@@ -1512,7 +1512,7 @@ public class MapModeHudView : IMapModeHudView
             UnityEngine.Object.Destroy(move);
         }
 
-        MovementRangeSprites.Clear();
+        MovementRangeSprites = new List<GameObject>();
     }
 
     public void ShowGridDebugSquares()

@@ -215,11 +215,15 @@ public class SpellTests
 	}
 
 	[Fact]
-	public void ATargetOutOfRangeIsRefused()
+	public void ATargetOutOfRangeOrAHeroHotkeyPastTheHerosSpellsIsRefused()
 	{
 		Play.Start("TestMap");
 		Spell chillOut = ((Hero)Play.UnitAt(17, 6)).GetSpell(SpellType.ChillOut);
 		SelectTheMage();
+
+		// Shift and a spell key pick the hero's spell; the mage has two.
+		Play.Do("hold Shift Modifier", "button Spell3", "frames 2", "release Shift Modifier");
+		Assert.DoesNotContain("Error:", Play.Output);
 
 		// A spell's own range, and a strike's: the mage's attack range.
 		Play.Do("click HeroSpell2", "frames 5", "cell 23 10", "frames 2");
