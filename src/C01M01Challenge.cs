@@ -124,12 +124,13 @@ public class C01M01Challenge : BaseScene
         // Captured correct keep, reveal castle
         if (newFaction == PlayerFaction)
         {
-            // Counts 1 and 2 have no case, so only the last keep reveals the castle. A later
-            // recapture that brings the count back to 3 would enter this case again.
+            // Counts 1 and 2 have no case, so only the last keep reveals the castle, and only once.
             switch (keepsRemaining)
             {
                 // Reveal castle
                 case 3:
+                    if (minotaur.IsActive)
+                        break;
 
                     // The turn is paused because the dialog queued here is what resumes play
                     // through OnDialogQueueEmpty.
