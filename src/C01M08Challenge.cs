@@ -110,13 +110,14 @@ public class C01M08Challenge : BaseScene {
 		}
 
         /// <summary>
-        /// Reuses the same actor object: stats are reset, it is placed on home, and it is made
-        /// active again. It does not go through SpawnActor.
+        /// Reuses the same actor object: stats are reset, it is placed on the map cell at home, or
+        /// the nearest open cell when it is taken, and it is made active again. It does not go
+        /// through SpawnActor.
         /// </summary>
         public void Respawn() {
             isDead = false;
             actor.ResetStats();
-            actor.CellPosition = home;
+            actor.SetCellPosition(home.x, home.y);
             actor.IsActive = true;
         }
 
