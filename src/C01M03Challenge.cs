@@ -77,6 +77,7 @@ public class C01M03Challenge : BaseScene {
     private HashSet<CellPos> cellSet3;
     private RuinCaptureStates ruinCaptureState = RuinCaptureStates.None;
     List<RespawnController> respawnController=new List<RespawnController>();
+    bool respawnControllerLoaded;
     private QuicksandCells quicksandCells;
     #endregion
 
@@ -660,10 +661,12 @@ public class C01M03Challenge : BaseScene {
         quicksandCells.Add( new PortCell ( GetCell( 15, 8 ), GetCell( 15, 6 ) ) );
 
         // respawn actors
+        if( !respawnControllerLoaded ) {
         respawnController.Add( new RespawnController( wildWorm01, Icky ) );
         respawnController.Add( new RespawnController( wildWorm02, Icky ) );
         respawnController.Add( new RespawnController( fleshHorror01, Icky ) );
         respawnController.Add( new RespawnController( fleshHorror02, Icky ) );
+        }
     }
 
     public override bool Deserialize( Dictionary<string, object> dict ) {
@@ -699,6 +702,7 @@ public class C01M03Challenge : BaseScene {
             // keys Serialize wrote, such as respawnController0 and respawnController1.
             Dictionary<string, object> childDict = (Dictionary<string, object>)dict["respawnController"];
             respawnController.Clear();
+            respawnControllerLoaded = true;
             foreach (KeyValuePair<string, object> kvp in childDict) {
                 Dictionary<string, object> value = (Dictionary<string, object>)kvp.Value;
                 RespawnController rc = new RespawnController();

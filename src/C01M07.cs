@@ -60,6 +60,7 @@ public class C01M07 : BaseScene
 
         base.Start();
 
+        if (!respawnControllerLoaded) {
         respawnController.Add(new RespawnController(wraith1, decayCastle1));
         respawnController.Add(new RespawnController(wraith2, decayCastle1));
         respawnController.Add(new RespawnController(wraith3, decayCastle2));
@@ -67,6 +68,7 @@ public class C01M07 : BaseScene
         RespawnController wl = new RespawnController(WraithLord, decayCastle);
         wl.respawnTurns = 1;
         respawnController.Add(wl);
+        }
 
 
 
@@ -1072,6 +1074,7 @@ public class C01M07 : BaseScene
 
             Dictionary<string, object> respRoot = (Dictionary<string, object>)dict["respawnController"];
             this.respawnController.Clear();
+            this.respawnControllerLoaded = true;
             foreach (KeyValuePair<string, object> kvp in respRoot)
             {
                 Dictionary<string, object> respChild = (Dictionary<string, object>)kvp.Value;
@@ -1191,6 +1194,7 @@ public class C01M07 : BaseScene
     private Boolean testing = MapPickerFlags.UseTestingUnits;
 
     List<RespawnController> respawnController = new List<RespawnController>();
+    bool respawnControllerLoaded;
 
     private bool wraithSpawnDialog = false;
     private bool wraithRespawnDialog = false;

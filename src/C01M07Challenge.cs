@@ -98,6 +98,7 @@ public class C01M07Challenge : BaseScene
     /// restored through Serialize and Deserialize.
     /// </summary>
     private List<RespawnController> respawnController = new List<RespawnController>();
+    private bool respawnControllerLoaded;
 
     public C01M07Challenge()
     {
@@ -826,7 +827,9 @@ public class C01M07Challenge : BaseScene
         base.Start();
 
         // These controllers read actor and castle fields, so base.Start() must have run
-        // CreateUnits and CreatePOIs before this point. Otherwise they would hold nulls.
+        // CreateUnits and CreatePOIs before this point. Otherwise they would hold nulls. A loaded
+        // game has already restored its saved controllers.
+        if (!respawnControllerLoaded) {
         respawnController.Add(new RespawnController(wraith1, highbornCastle1));
         respawnController.Add(new RespawnController(wraith2, highbornCastle1));
         respawnController.Add(new RespawnController(wraith3, highbornCastle2));
@@ -837,6 +840,7 @@ public class C01M07Challenge : BaseScene
         // or taken before he returns.
         wlRespawnController.respawnTurns = 1;
         respawnController.Add(wlRespawnController);
+        }
     }
 
 
@@ -860,6 +864,7 @@ public class C01M07Challenge : BaseScene
             // The saved controllers replace those built in Start, in the order the dictionary
             // enumerates them. That order is also the order OnTurnBegan processes respawns.
             respawnController.Clear();
+            respawnControllerLoaded = true;
             foreach (KeyValuePair<string, object> kvp in respawnDict)
             {
                 Dictionary<string, object> rcDict = (Dictionary<string, object>)kvp.Value;
