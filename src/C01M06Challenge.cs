@@ -242,9 +242,8 @@ public class C01M06Challenge : BaseScene
 	{
 		if (town == town1)
 		{
-			// Only the first Highborn capture of town1 lowers the gate. A later Decay capture
-			// raises it again.
-			if(newFaction == Constants.FactionType.Highborn && gateDownDialogPlayed == false) 
+			// Each Highborn capture of town1 lowers the gate. A Decay capture raises it again.
+			if(newFaction == Constants.FactionType.Highborn) 
 			{
 				gate.IsActive = false;
 				gateDownDialogPlayed = true;
@@ -262,12 +261,14 @@ public class C01M06Challenge : BaseScene
 			if(newFaction == Constants.FactionType.Highborn && libraryDialogPlayed == false) 
 			{
 				libraryDialogPlayed = true;
-				// Only the first Highborn capture marks the library as taken. A Decay recapture
-				// clears libraryCaptured, which blocks the win at the dock.
+				// libraryCaptured follows who holds town2. A Decay recapture clears it, which
+				// blocks the win at the dock.
 				libraryCaptured = true;
 				PauseTurn();
 				ResumeTurn();
 			}
+			else if(newFaction == Constants.FactionType.Highborn)
+				libraryCaptured = true;
 			else if(newFaction == Constants.FactionType.Decay)
 				libraryCaptured = false;
 		}
