@@ -150,8 +150,9 @@ public class C01M07Challenge : BaseScene
                     ResumeTurn();
                     break;
 
-                // levelState is left at Town1Captured here.
+                // Cleared so a later dialog does not spawn the war machine again.
                 case LevelStates.Town1Captured:
+                    levelState = LevelStates.None;
                     SpawnActor(warMachine1);
                     break;
 
