@@ -40,7 +40,7 @@ class Augmentation : AOESpell
     // The Contains check stops a second cast from stacking a second modifier under the same name.
     if (!actor.SpellEffects.Contains(this))
     {
-        actor.Controller.CombatText.DisplayDamageText(string.Format("+{0}% Damage\n", (int)( 40)), Constants.HudSpellTextColorBuff, Constants.HudSpellTextFloatySize);
+        actor.Controller.CombatText.DisplayDamageText(string.Format("+{0}% Damage\n", 40), Constants.HudSpellTextColorBuff, Constants.HudSpellTextFloatySize);
       actor.MinDamageAccessor.AddMultiplicativeModifier(this.Name, PhysicalDamageIncrease);
       actor.MaxDamageAccessor.AddMultiplicativeModifier(this.Name, PhysicalDamageIncrease);
       actor.SpellEffects.Add(this);

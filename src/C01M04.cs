@@ -1124,7 +1124,7 @@ public class C01M04 : BaseScene
             // Enum.Parse accepts the enum name that Serialize writes via ddState. A missing key, a
             // null value or an unknown name throws, the catch logs it, and Deserialize returns
             // false without starting PostLoad.
-            ddState = (C01M04.DrawbridgeDialogStates)((int)Enum.Parse(typeof(C01M04.DrawbridgeDialogStates), value));
+            ddState = (C01M04.DrawbridgeDialogStates)Enum.Parse(typeof(C01M04.DrawbridgeDialogStates), value);
             // Only the counts of the trigger cell sets are saved, not their members. Zero clears
             // the set rebuilt in Start, and any other count leaves the full set from Start in
             // place.

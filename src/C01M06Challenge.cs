@@ -619,21 +619,21 @@ public class C01M06Challenge : BaseScene
 			SetGoal(imp2, new AIGoalMoveTo(port));
 			break;
 		case 1:
-			SetGoal(group1FleshHorror, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group1Gorgon, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group1Imp, new AIGoalMoveTo((MapEntity)port));
+			SetGoal(group1FleshHorror, new AIGoalMoveTo(port));
+			SetGoal(group1Gorgon, new AIGoalMoveTo(port));
+			SetGoal(group1Imp, new AIGoalMoveTo(port));
 			break;
 		case 2:
-			SetGoal(group2FleshHorror, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group2Gorgon, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group2Imp, new AIGoalMoveTo((MapEntity)port));
+			SetGoal(group2FleshHorror, new AIGoalMoveTo(port));
+			SetGoal(group2Gorgon, new AIGoalMoveTo(port));
+			SetGoal(group2Imp, new AIGoalMoveTo(port));
 			break;
 		case 3:
-			SetGoal(group3FleshHorror, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group3Gorgon, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(group3Imp, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(warMachine3, new AIGoalMoveTo((MapEntity)port));
-			SetGoal(warMachine2, new AIGoalMoveTo((MapEntity)port));
+			SetGoal(group3FleshHorror, new AIGoalMoveTo(port));
+			SetGoal(group3Gorgon, new AIGoalMoveTo(port));
+			SetGoal(group3Imp, new AIGoalMoveTo(port));
+			SetGoal(warMachine3, new AIGoalMoveTo(port));
+			SetGoal(warMachine2, new AIGoalMoveTo(port));
 			break;
 		}
 	}

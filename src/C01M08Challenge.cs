@@ -810,7 +810,7 @@ public class C01M08Challenge : BaseScene {
         base.Start();
         // Every opposing actor except Floyd and chaosSpawn1 gets a reaction radius of 15. Those
         // two get guard goals on decayCastle at Startup5 instead.
-        foreach (Actor actor in (IEnumerable<Actor>) this.mapManager.EnemyFaction.Actors)
+        foreach (Actor actor in this.mapManager.EnemyFaction.Actors)
         {
             if (actor != this.Floyd && actor != this.chaosSpawn1)
                 this.SetReactionRadius(actor, 15);
@@ -916,11 +916,11 @@ public class C01M08Challenge : BaseScene {
     public override Dictionary<string, object> Serialize()
     {
         Dictionary<string, object> dictionary = base.Serialize();
-        dictionary.Add("FloydOut", (object) this.FloydOut);
-        dictionary.Add("firstHorrorMove", (object)this.firstHorrorMove);
-        dictionary.Add("secondHorrorMove", (object)this.secondHorrorMove);
-        dictionary.Add("thirdHorrorMove", (object)this.thirdHorrorMove);
-        dictionary.Add("levelState", (object) this.levelState);
+        dictionary.Add("FloydOut", this.FloydOut);
+        dictionary.Add("firstHorrorMove", this.firstHorrorMove);
+        dictionary.Add("secondHorrorMove", this.secondHorrorMove);
+        dictionary.Add("thirdHorrorMove", this.thirdHorrorMove);
+        dictionary.Add("levelState", this.levelState);
         return dictionary;
     }
 }

@@ -233,7 +233,7 @@ public class LoadSave : MonoBehaviour
             Utility.FindChildObject(newItem, "DescriptionLabel").GetComponent<UILabel>().text = this.GetSaveDisplayText(item);                    
         }
 
-        Utility.FindChildObject(newItem, "DateLabel").GetComponent<UILabel>().text = new System.DateTime((long)item.date).ToString();
+        Utility.FindChildObject(newItem, "DateLabel").GetComponent<UILabel>().text = new System.DateTime(item.date).ToString();
 
         newItem.name = item.name;
 

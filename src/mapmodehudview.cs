@@ -1555,7 +1555,7 @@ public class MapModeHudView : IMapModeHudView
             this.GridDebugSquares.Add(sprite);
 
             var HudDebugCrapContainer = GameObject.Find("HudDebugCrapContainer");
-            var label = (GameObject)NGUITools.AddChild(HudDebugCrapContainer, coordsPrefab);
+            var label = NGUITools.AddChild(HudDebugCrapContainer, coordsPrefab);
             var theText = label.GetComponentInChildren<UILabel>();
             var follower = label.AddComponent<UIFollowTargetExt>();
             follower.target = sprite.gameObject.transform;
