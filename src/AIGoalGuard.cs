@@ -122,8 +122,7 @@ public class AIGoalGuard : AIGoal
 			structureWeight = Mathf.Min(1.0f, Mathf.Max(0, structureWeight));
 		}
 
-		float weight = (structureWeight) * (distanceWeight);
-		return weight;
+		return structureWeight * distanceWeight;
 	}
 
 	private List<Map.Cell> GetCellsInGuardArea()

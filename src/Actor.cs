@@ -975,8 +975,7 @@ public class Actor : MapEntity
 	
     public virtual float TakeDamage(float damage, Constants.DamageType damageType, bool outOfCombatDamage)
     {
-        float actualDamage = TakeDamage_Combat(damage, damageType, outOfCombatDamage, false);
-        return actualDamage;
+        return TakeDamage_Combat(damage, damageType, outOfCombatDamage, false);
     }
 
     public virtual void Capture(Structure structure)

@@ -986,8 +986,7 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
         }
 
         // Weights add up to 1, so a cell scores at most 1.0.
-        float finalWeight = (w1t * w1) + (w2t * w2) + (w3t * w3);
-        return finalWeight;
+        return (w1t * w1) + (w2t * w2) + (w3t * w3);
     }
 
     public Spell ConsiderSpells()

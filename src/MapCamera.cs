@@ -531,9 +531,7 @@ public class MapCamera : MonoBehaviour, IInputDelegate
         // Ray length needed to rise from the point's height to the zoom height; the reversed ray
         // points upward for a downward-tilted camera.
         float distance = (zoom - pos.y) / ray.direction.y;
-        Vector3 newPosition = new Vector3(ray.origin.x + ray.direction.x * distance, zoom, ray.origin.z + ray.direction.z * distance);
-
-        return newPosition;
+        return new Vector3(ray.origin.x + ray.direction.x * distance, zoom, ray.origin.z + ray.direction.z * distance);
     }
 
 

@@ -337,8 +337,7 @@ public class MapEntity : IJSSerializable
     {
         GameObject = new GameObject(this.Name);
         // The selection sound key is built from the lower-cased type name and the sound type.
-        string tag = NormalizedClassTypeName + "/" + SoundType + "/";
-        SelectionSound = tag + "selection";
+        SelectionSound = NormalizedClassTypeName + "/" + SoundType + "/selection";
     }
 
     protected virtual void UpdateVisibility()

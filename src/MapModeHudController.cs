@@ -613,9 +613,7 @@ public class MapModeHudController : IDisposable
             // call sees whichever cell was checked last.
             asAoe.Caster = Model.FriendlySelection;
             asAoe.Cell = cell;
-            var toHit = asAoe.GetAffectedEntities();
-
-            hasValidTarget = (toHit.Count > 0);
+            hasValidTarget = (asAoe.GetAffectedEntities().Count > 0);
         }
 
         CombatSpell asCombat = _spellToCast as CombatSpell;

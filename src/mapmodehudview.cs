@@ -1301,9 +1301,7 @@ public class MapModeHudView : IMapModeHudView
         if (RandomText == null)
         {
             var anchor = GameObject.Find("Anchor_Center").GetComponent<UIAnchor>();
-            var add = NGUITools.AddChild(anchor.gameObject, Resources.Load("UI/RandomText") as GameObject);
-
-            RandomText = add.GetComponent<HUDText>();
+            RandomText = NGUITools.AddChild(anchor.gameObject, Resources.Load("UI/RandomText") as GameObject).GetComponent<HUDText>();
         }
 
         RandomText.Add(text, color, 1.0f);

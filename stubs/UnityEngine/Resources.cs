@@ -281,8 +281,7 @@ namespace UnityEngine
 		static List<string> SplitArguments(string args)
 		{
 			List<string> parts = new List<string>();
-			List<string> pieces = SplitTopLevel(args, ',');
-			foreach (string piece in pieces)
+			foreach (string piece in SplitTopLevel(args, ','))
 			{
 				int eq = piece.IndexOf('=');
 				bool startsAssignment = eq > 0 && IsIdentifier(piece.Substring(0, eq).Trim());
