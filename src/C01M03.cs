@@ -314,9 +314,9 @@ public class C01M03 : BaseScene {
            wwPoof.transform.position = wildWorm02.GameObject.transform.position;
            wwPoof.transform.parent = wildWorm02.GameObject.transform;                
            
-           GameObject rhPoof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-           rhPoof.transform.position = wildWorm01.GameObject.transform.position;
-           rhPoof.transform.parent = wildWorm01.GameObject.transform;                
+           GameObject wwPoof2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+           wwPoof2.transform.position = wildWorm01.GameObject.transform.position;
+           wwPoof2.transform.parent = wildWorm01.GameObject.transform;                
            
            GameObject fhPoof2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
            fhPoof2.transform.position = fleshHorror02.GameObject.transform.position;

@@ -407,11 +407,11 @@ public class C01M04 : BaseScene
                 DelayedTrigger.Execute(0.25f, delegate
                     {
                         tesla.CellPosition = MapManager.instance.NearestOpenCell(tesla, tesla.CellPosition);
-                        GameObject gameObject = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-                        gameObject.transform.position = tesla.GameObject.transform.position;
+                        GameObject poof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+                        poof.transform.position = tesla.GameObject.transform.position;
                         // Parenting the poof to the spawned actor makes the effect follow it and
                         // get destroyed with it.
-                        gameObject.transform.parent = tesla.GameObject.transform;
+                        poof.transform.parent = tesla.GameObject.transform;
                         AudioManager.Instance.playSound("map/teleporter/Unit_Appears", HBAudioType.SFX);
                         SpawnActor(tesla);
                         // Foglio now guards the Tesla within 2 cells and reacts within 5. Before
@@ -517,12 +517,12 @@ public class C01M04 : BaseScene
                     PanZoomToActor(sorceress1);
                     sorceress1.CellPosition = MapManager.instance.NearestOpenCell(sorceress1, sorceress1.CellPosition);
                     sorceress2.CellPosition = MapManager.instance.NearestOpenCell(sorceress2, sorceress2.CellPosition);
-                    GameObject gameObject = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-                    gameObject.transform.position = sorceress1.GameObject.transform.position;
-                    gameObject.transform.parent = sorceress1.GameObject.transform;
-                    GameObject gameObject2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-                    gameObject2.transform.position = sorceress2.GameObject.transform.position;
-                    gameObject2.transform.parent = sorceress2.GameObject.transform;
+                    GameObject poof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+                    poof.transform.position = sorceress1.GameObject.transform.position;
+                    poof.transform.parent = sorceress1.GameObject.transform;
+                    GameObject poof2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+                    poof2.transform.position = sorceress2.GameObject.transform.position;
+                    poof2.transform.parent = sorceress2.GameObject.transform;
                     AudioManager.Instance.playSound("map/teleporter/Unit_Appears", HBAudioType.SFX);
                     SpawnActor(sorceress1);
                     SpawnActor(sorceress2);
@@ -554,12 +554,12 @@ public class C01M04 : BaseScene
                         PanZoomToActor(flyer1);
                         flyer1.CellPosition = MapManager.instance.NearestOpenCell(flyer1, flyer1.CellPosition);
                         flyer2.CellPosition = MapManager.instance.NearestOpenCell(flyer2, flyer2.CellPosition);
-                        GameObject gameObject = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-                        gameObject.transform.position = flyer1.GameObject.transform.position;
-                        gameObject.transform.parent = flyer1.GameObject.transform;
-                        GameObject gameObject2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-                        gameObject2.transform.position = flyer2.GameObject.transform.position;
-                        gameObject2.transform.parent = flyer2.GameObject.transform;
+                        GameObject poof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+                        poof.transform.position = flyer1.GameObject.transform.position;
+                        poof.transform.parent = flyer1.GameObject.transform;
+                        GameObject poof2 = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+                        poof2.transform.position = flyer2.GameObject.transform.position;
+                        poof2.transform.parent = flyer2.GameObject.transform;
                         AudioManager.Instance.playSound("map/teleporter/Unit_Appears", HBAudioType.SFX);
                         SpawnActor(flyer1);
                         SpawnActor(flyer2);
@@ -703,9 +703,9 @@ public class C01M04 : BaseScene
         {
             PauseTurn();
             Enzo.CellPosition = MapManager.instance.NearestOpenCell(Enzo, Enzo.CellPosition);
-            GameObject gameObject = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
-            gameObject.transform.position = Enzo.GameObject.transform.position;
-            gameObject.transform.parent = Enzo.GameObject.transform;
+            GameObject poof = UnityEngine.Object.Instantiate(_poofPrefab) as GameObject;
+            poof.transform.position = Enzo.GameObject.transform.position;
+            poof.transform.parent = Enzo.GameObject.transform;
             SpawnActor(Enzo);
             enzoRescued = true;
             if (foglioKilled)
@@ -964,23 +964,23 @@ public class C01M04 : BaseScene
         AddActor(flyer2, Constants.FactionType.Highborn, 2, 17, false);
         if (testing)
         {
-            int num = 1;
-            foreach (UnityEngine.Vector2 vector in warMachines)
+            int testWarMachineNumber = 1;
+            foreach (UnityEngine.Vector2 position in warMachines)
             {
-                Actor actor2 = Actor.CreateInstance(Constants.UnitType.WarMachine);
-                actor2.MinDamage = 250f;
-                actor2.MaxDamage = 550f;
-                AddActor(actor2, Constants.FactionType.Highborn, (int)vector.x, (int)vector.y, true);
+                Actor testWarMachine = Actor.CreateInstance(Constants.UnitType.WarMachine);
+                testWarMachine.MinDamage = 250f;
+                testWarMachine.MaxDamage = 550f;
+                AddActor(testWarMachine, Constants.FactionType.Highborn, (int)position.x, (int)position.y, true);
                 // The tags go "testWarMachine1" to "testWarMachine9", one per entry in
                 // warMachines.
-                actor2.Tag = "testWarMachine" + num++;
+                testWarMachine.Tag = "testWarMachine" + testWarMachineNumber++;
             }
-            Actor actor3 = Actor.CreateInstance(Constants.UnitType.Wizard);
-            AddActor(actor3, Constants.FactionType.Highborn, 20, 19, true);
-            actor3.MinDamage = 69f;
-            actor3.MaxDamage = 69f;
-            Actor actor4 = Actor.CreateInstance(Constants.UnitType.Knight);
-            AddActor(actor4, Constants.FactionType.Highborn, 14, 2, true);
+            Actor testWizard = Actor.CreateInstance(Constants.UnitType.Wizard);
+            AddActor(testWizard, Constants.FactionType.Highborn, 20, 19, true);
+            testWizard.MinDamage = 69f;
+            testWizard.MaxDamage = 69f;
+            Actor testKnight = Actor.CreateInstance(Constants.UnitType.Knight);
+            AddActor(testKnight, Constants.FactionType.Highborn, 14, 2, true);
         }
     }
 
@@ -1128,13 +1128,13 @@ public class C01M04 : BaseScene
             // Only the counts of the trigger cell sets are saved, not their members. Zero clears
             // the set rebuilt in Start, and any other count leaves the full set from Start in
             // place.
-            int num = Convert.ToInt32(dict["cellSet2_Count"]);
-            if (num == 0)
+            int cellCount = Convert.ToInt32(dict["cellSet2_Count"]);
+            if (cellCount == 0)
             {
                 cellSet2.Clear();
             }
-            num = Convert.ToInt32(dict["cellSet3_Count"]);
-            if (num == 0)
+            cellCount = Convert.ToInt32(dict["cellSet3_Count"]);
+            if (cellCount == 0)
             {
                 cellSet3.Clear();
             }

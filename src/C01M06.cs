@@ -604,17 +604,17 @@ public class C01M06: BaseScene
 				dockDialog1Played = true;
 				// A temporary Highborn Mage hero exists only to give the ON_BOAT lines a speaker.
 				// It is never added to the map.
-				Actor actor5 = Hero.CreateInstance(Constants.UnitType.Mage);
-				actor5.FactionType = Constants.FactionType.Highborn;
+				Actor enzo = Hero.CreateInstance(Constants.UnitType.Mage);
+				enzo.FactionType = Constants.FactionType.Highborn;
 				PauseTurn();
 				missionState = MissionStates.Won;
 				AudioManager.Instance.playSound("music/game/victory/music_game_victory_01", HBAudioType.Music);
 				QueueDialogText(Archie, StringTable.GetString("STORY.C01M06.ON_BOAT1.ARCHIE"));
-				QueueDialogText(actor5, StringTable.GetString("STORY.C01M06.ON_BOAT2.ENZO"));
+				QueueDialogText(enzo, StringTable.GetString("STORY.C01M06.ON_BOAT2.ENZO"));
 				QueueDialogText(Trillian, StringTable.GetString("STORY.C01M06.ON_BOAT3.TRILLIAN"));
-				QueueDialogText(actor5, StringTable.GetString("STORY.C01M06.ON_BOAT4.ENZO"));
+				QueueDialogText(enzo, StringTable.GetString("STORY.C01M06.ON_BOAT4.ENZO"));
 				QueueDialogText(Archie, StringTable.GetString("STORY.C01M06.ON_BOAT5.ARCHIE"));
-				QueueDialogText(actor5, StringTable.GetString("STORY.C01M06.ON_BOAT6.ENZO"));
+				QueueDialogText(enzo, StringTable.GetString("STORY.C01M06.ON_BOAT6.ENZO"));
 				DisplayDialog();
 			}
 

@@ -490,10 +490,10 @@ public class C01M08Challenge : BaseScene {
             return;
         base.OnActorMoved(actor, cell);
         // Distance is measured for every moved actor, but only Floyd's movement uses it.
-        int num = Distance(cell, decayCastle);
+        int distanceToCastle = Distance(cell, decayCastle);
         // Floyd is removed once he gets within one cell of decayCastle. FloydOut keeps this from
         // running twice, and it is saved so a reload does not repeat it.
-        if (actor == Floyd && num < 2 && !FloydOut)
+        if (actor == Floyd && distanceToCastle < 2 && !FloydOut)
         {
             PauseTurn();
             Floyd.IsActive = false;
