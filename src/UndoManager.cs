@@ -2,33 +2,33 @@ using System.Collections.Generic;
 
 public class UndoManager
 {
-    private Dictionary<string, object> _data1;
-    private Dictionary<string, object> _data2;
+    private Dictionary<string, object> _latest;
+    private Dictionary<string, object> _previous;
     private UndoManager()
     {
-        _data1 = null; _data2 = null;
+        _latest = null; _previous = null;
     }
     private static UndoManager _instance = null;
     public static UndoManager Instance {
         get { if (_instance == null) { _instance = new UndoManager(); } return _instance; }
     }
-    public bool HasData { get { return _data2 != null; } }
+    public bool HasData { get { return _previous != null; } }
 
     public void Save()
     {
         if (MapManager.instance.Scene.Loading || MapManager.instance.CurrentFaction.FactionType != Constants.FactionType.Highborn) return;
-        // _data2 takes the previous snapshot, so undo restores the state from one save back.
-        _data2 = _data1;
-        _data1 = MapManager.instance.SaveScene();
+        // The last snapshot moves to _previous, so undo restores the state from one save back.
+        _previous = _latest;
+        _latest = MapManager.instance.SaveScene();
     }
     public void Load()
     {
-        if (_data1 == null || _data2 == null) return;
-        MapManager.instance.LoadScene(_data2);
+        if (_latest == null || _previous == null) return;
+        MapManager.instance.LoadScene(_previous);
         MapManager.instance.hudView.IsDirty = true;
-        // Only one undo runs until the next Save shifts _data1 down; HasData reads false
+        // Only one undo runs until the next Save shifts _latest down; HasData reads false
         // meanwhile.
-        _data2 = null;
+        _previous = null;
     }
     public void Undo()
     {
@@ -36,6 +36,6 @@ public class UndoManager
     }
     public void Clear()
     {
-        _data1 = null; _data2 = null;
+        _latest = null; _previous = null;
     }
 }
