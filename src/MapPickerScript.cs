@@ -41,18 +41,18 @@ public class MapPickerScript : MonoBehaviour
         GameObject _button = GameObject.Find("Button_T01");
         _button.AddComponent<ButtonEffects>();
 
-        foreach (string i in _missions)
+        foreach (string mission in _missions)
         {
-            _button = GameObject.Find(string.Format("Button_{0}", i));
-            GameObject _label = GameObject.Find(string.Format("Label_{0}",i));
+            _button = GameObject.Find(string.Format("Button_{0}", mission));
+            GameObject _label = GameObject.Find(string.Format("Label_{0}",mission));
             // A per-iteration copy, so each click handler loads its own mission name rather than a
             // shared loop variable.
-            string thisIsDumb = i;
+            string missionToLoad = mission;
             _button.AddComponent<JSUIEventProxy>().Click += new Action<GameObject>((obj) =>
             {
                 AudioManager.Instance.playSound("ui/buttonpress", false, 0, HBAudioType.SFX);
                 MapPickerFlags.UseChallengeMap = false;
-                LoadLevel(thisIsDumb);
+                LoadLevel(missionToLoad);
             });
 
             _button.AddComponent<ButtonEffects>();

@@ -194,11 +194,11 @@ public class Port : PointOfInterest {
 	}
 	
 	public void UpdateFading() {
-		var ms = Time.time;
-		if(ms - _lastSelectedTime < _fadeOutTime) {
+		var now = Time.time;
+		if(now - _lastSelectedTime < _fadeOutTime) {
 			// Alpha falls linearly to zero over _fadeOutTime. For example, 2 seconds after drawing
 			// with 5 seconds to fade, alpha is 0.6.
-			var pct = (1f - ((ms - _lastSelectedTime) / _fadeOutTime));
+			var pct = (1f - ((now - _lastSelectedTime) / _fadeOutTime));
 			_fadeColor.a = pct;
 			_lineRenderer.SetColors(_fadeColor, _fadeColor);
 		} else {

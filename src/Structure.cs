@@ -324,15 +324,15 @@ public class Structure : PointOfInterest
     /// <param name="actor"></param>
     protected virtual void GenerateActorTag(Actor actor)
     {
-		string eType = "_AssociatedActor_";
+		string tagInfix = "_AssociatedActor_";
         
         // The defender gets the "_Defenders_" infix and any other actor "_AssociatedActor_", so
         // saved tags can be matched back by FindDefenderByTag and FindActorByTag.
         if (actor == Defenders)
-            eType = "_Defenders_";
+            tagInfix = "_Defenders_";
 		if (actor != null)
 		{
-			actor.Tag = Tag + eType + actor.Type;
+			actor.Tag = Tag + tagInfix + actor.Type;
 		}
     }
 

@@ -1839,27 +1839,27 @@ public class MapModeHudView : IMapModeHudView
         UISprite casterPortraitRenderer = null;
         UISprite spellIconRenderer = null;
 
-        var spellImagePath = spell.Caster.HUDPortraitSpriteName;
+        var casterPortraitSpriteName = spell.Caster.HUDPortraitSpriteName;
 
         var anchor = GameObject.Find("Anchor_BottomCenter").GetComponent<UIAnchor>();
         var CastedSpellPanel = NGUITools.AddChild(HudRoot, CastedSpellPanelPrefab);
 
         var initialXOffset = -10;
         var initialYOffset = -200;
-        var durationYOffset = 200;
+        var finalYOffset = 200;
 
         // With two spell rows, the casted-spell notice ends its tween 60 units higher (200 + 60 =
         // 260) so it clears the taller tray.
         if (FactionModel.POISpells.Keys.Count > HudSpellRowSize)
         {
-            durationYOffset += (int)castedSpellPanelOffset;
+            finalYOffset += (int)castedSpellPanelOffset;
         }
 
         var castpan_start = anchor.transform.localPosition;
         castpan_start += new Vector3(initialXOffset, initialYOffset);
 
         var castpan_end = anchor.transform.localPosition;
-        castpan_end += new Vector3(initialXOffset, durationYOffset);
+        castpan_end += new Vector3(initialXOffset, finalYOffset);
 
         CastedSpellPanel.transform.localPosition = castpan_start;
         var CSPTweenPos = CastedSpellPanel.GetComponent<TweenPosition>();
@@ -1903,7 +1903,7 @@ public class MapModeHudView : IMapModeHudView
 
             if (string.IsNullOrEmpty(spell.Caster.HUDPortraitSpriteNameEnemy) == false)
             {
-                spellImagePath = spell.Caster.HUDPortraitSpriteNameEnemy;
+                casterPortraitSpriteName = spell.Caster.HUDPortraitSpriteNameEnemy;
             }
         }
 
@@ -1913,7 +1913,7 @@ public class MapModeHudView : IMapModeHudView
         casterPortraitRenderer = change.GetComponentsInChildren<UISprite>().FirstOrDefault(s => s.name == "CasterPortrait");
         spellIconRenderer = change.GetComponentsInChildren<UISprite>().FirstOrDefault(s => s.name == "SpellIcon");
 
-        casterPortraitRenderer.spriteName = spellImagePath;
+        casterPortraitRenderer.spriteName = casterPortraitSpriteName;
         spellIconRenderer.spriteName = spell.IconImage;
 
         var panelPosition = CastedSpellPanel.transform.localPosition;
@@ -1971,15 +1971,15 @@ public class MapModeHudView : IMapModeHudView
         {
             if (selectedStructure is Monolith)
             {
-                var mono = (selectedStructure as Monolith).Spell;
+                var spell = (selectedStructure as Monolith).Spell;
                 this.EnemyMonolithSpellIcon.SetActiveRecursively(true);
                 var myIcon = this.EnemyMonolithSpellIcon.GetComponent<UISprite>();
-                myIcon.spriteName = string.Format("{0}", mono.IconImage);
+                myIcon.spriteName = string.Format("{0}", spell.IconImage);
 
                 StringBuilder sb = new StringBuilder();
-                sb.Append(string.Format("{0}\n\n", mono.Name));
-                sb.Append(string.Format("{0}\n\n", mono.Description));
-                sb.Append(string.Format("Cooldown: {0}", mono.CooldownTime));
+                sb.Append(string.Format("{0}\n\n", spell.Name));
+                sb.Append(string.Format("{0}\n\n", spell.Description));
+                sb.Append(string.Format("Cooldown: {0}", spell.CooldownTime));
 
                 this.EnemyMonolithSpellIconTooltip = sb.ToString();
             }
@@ -2061,15 +2061,15 @@ public class MapModeHudView : IMapModeHudView
         {
             if (selectedStructure is Monolith)
             {
-                var mono = (selectedStructure as Monolith).Spell;
+                var spell = (selectedStructure as Monolith).Spell;
                 this.FriendlyMonolithSpellIcon.SetActiveRecursively(true);
                 var myIcon = this.FriendlyMonolithSpellIcon.GetComponent<UISprite>();
-                myIcon.spriteName = string.Format("{0}", mono.IconImage);
+                myIcon.spriteName = string.Format("{0}", spell.IconImage);
 
                 StringBuilder sb = new StringBuilder();
-                sb.Append(string.Format("{0}\n\n", mono.Name));
-                sb.Append(string.Format("{0}\n\n", mono.Description));
-                sb.Append(string.Format("Cooldown: {0}", mono.CooldownTime));
+                sb.Append(string.Format("{0}\n\n", spell.Name));
+                sb.Append(string.Format("{0}\n\n", spell.Description));
+                sb.Append(string.Format("Cooldown: {0}", spell.CooldownTime));
 
                 this.FriendlyMonolithSpellIconTooltip = sb.ToString();
             }
