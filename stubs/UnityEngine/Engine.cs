@@ -12,7 +12,7 @@ namespace UnityEngine
 		public static float timeSinceLevelLoad { get { return (float)sSinceLoad; } internal set { sSinceLoad = value; } }
 		public static int frameCount { get { return EnginePlayer.Frame; } }
 		public static float timeScale { get; set; } = 1f;
-		public static float deltaTime { get { return (1f / 30f) * timeScale; } }
+		public static float deltaTime { get { return EnginePlayer.FrameTime * timeScale; } }
 
 		internal static void Advance(float frameTime)
 		{

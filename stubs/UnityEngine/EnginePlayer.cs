@@ -8,7 +8,7 @@ namespace UnityEngine
 {
 	public static class EnginePlayer
 	{
-		const float FrameTime = 1f / 30f;
+		internal const float FrameTime = 1f / 30f;
 
 		static readonly List<GameObject> sObjects = new List<GameObject>();
 		static readonly List<MonoBehaviour> sBehaviours = new List<MonoBehaviour>();

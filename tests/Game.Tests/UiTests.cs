@@ -37,14 +37,14 @@ public class UiTests
 		Play.Do("frames 10");
 		Assert.Equal(Color.red, label.color);
 		Play.Do("click SaveButton", "frames 2");
-		Assert.Empty(Directory.GetFiles(saves, "*.sav"));
+		Assert.Empty(Directory.GetFiles(saves, "*" + Constants.SaveGameFileExtension));
 
 		// Enabled again, it takes its own colour back, and its click (the proxy's MouseUp) saves.
 		save.isEnabled = true;
 		Play.Do("frames 10");
 		Assert.Equal(Color.white, label.color);
 		Play.Do("click SaveButton", "frames 2");
-		Assert.Single(Directory.GetFiles(saves, "*.sav"));
+		Assert.Single(Directory.GetFiles(saves, "*" + Constants.SaveGameFileExtension));
 	}
 
 	[Fact]
