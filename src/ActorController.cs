@@ -58,11 +58,10 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
 
             //adjust the hitpoints
             var lastHp = this.Actor.Hitpoints;
-            // Clamp range is [10% of max, current HP]: a hit never kills and never heals. Example:
-            // max 100, HP 15 -> 15-20 = -5 clamps to 10, so 5 is shown. At or below 10% the upper
-            // bound is lower than the floor, so the result is not a plain subtraction.
+            // Clamp range is [10% of max or current HP if lower, current HP]: a hit never kills
+            // and never heals. Example: max 100, HP 15 -> 15-20 = -5 clamps to 10, so 5 is shown.
             this.Actor.Hitpoints = Mathf.Clamp(this.Actor.Hitpoints - dmg,
-                this.Actor.MaxHitpoints * 0.1f, //limit to 10% remaining
+                Mathf.Min(this.Actor.MaxHitpoints * 0.1f, this.Actor.Hitpoints), //limit to 10% remaining
                 this.Actor.Hitpoints);
 
             //display the number as a delta
@@ -92,9 +91,9 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
 
     private bool PlayerInForest()
     {
-        // -1 means the cell has no forest. A non-forest enemy never counts as sharing a forest
-        // with a player unit.
-        if (this.Actor.CellPosition._forest == -1)
+        // -1 means the cell has no forest. An enemy entering a non-forest cell never counts as
+        // sharing a forest with a player unit.
+        if (this._path[1]._forest == -1)
         {
             return false;
         }
@@ -106,9 +105,9 @@ public class ActorController : MonoBehaviour, IJSSerializable, IPathAgent<Map.Ce
             {
                 continue;
             }
-            // Compares against the forest id of _path[0], the cell being left, not the one being
-            // entered. Inactive units and POI defenders do not reveal a forest.
-            if (actor.CellPosition._forest == this._path[0]._forest)
+            // Compares against the forest id of _path[1], the cell being entered. Inactive units
+            // and POI defenders do not reveal a forest.
+            if (actor.CellPosition._forest == this._path[1]._forest)
             {
                 inForest = true;
                 break;

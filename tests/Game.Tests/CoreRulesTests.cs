@@ -102,6 +102,26 @@ public class CoreRulesTests
 		Assert.Equal(expected.OrderBy(c => c.ToString()), shown.OrderBy(c => c.ToString()));
 	}
 
+	// A step into a swamp costs a fifth of the unit's hitpoints, down to a tenth of its maximum; a
+	// unit already below that loses nothing and gains nothing.
+	[Fact]
+	public void SwampDamageStopsAtATenthOfTheHitpointsAndNeverHeals()
+	{
+		Play.Start("TestMap");
+		Play.Frames(30);
+		Play.Cell(16, 21)._terrainType = Map.TerrainType.Swamp;
+		Play.Cell(16, 22)._terrainType = Map.TerrainType.Swamp;
+		Actor knight = Play.UnitAt(17, 21);
+
+		Play.Do("cell 17 21", "rightcell 16 21", "frames 90");
+		Assert.Same(Play.Cell(16, 21), knight.CellPosition);
+		Assert.Equal(knight.MaxHitpoints * 0.8f, knight.Hitpoints, 4);
+		knight.Hitpoints = knight.MaxHitpoints * 0.05f;
+		Play.Do("rightcell 16 22", "frames 90");
+		Assert.Same(Play.Cell(16, 22), knight.CellPosition);
+		Assert.Equal(knight.MaxHitpoints * 0.05f, knight.Hitpoints, 4);
+	}
+
 	// Setting a unit onto a taken cell puts it on the nearest open one (MapManager.NearestOpenCell):
 	// around (18, 21) the walls and the knights at (17, 21) and (19, 21) leave only (19, 22).
 	[Fact]
