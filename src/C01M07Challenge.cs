@@ -85,6 +85,7 @@ public class C01M07Challenge : BaseScene
     /// sets the state the next callback acts on.
     /// </summary>
     private LevelStates levelState;
+    private bool wraithSpawnDialog = false;
     private bool wraithRespawnDialog = false;
     /// <summary>
     /// True while the lord is dead. Together with the owner of decayCastle, it decides victory.
@@ -458,10 +459,12 @@ public class C01M07Challenge : BaseScene
         }
 
         // This is checked on every capture, not only castle captures. It fires while decayCastle
-        // is still Decay-owned, so the boss reveal happens before that castle falls.
+        // is still Decay-owned, so the boss reveal happens before that castle falls, and
+        // wraithSpawnDialog makes it happen only once.
         if (highbornCastle1.FactionType == Constants.FactionType.Highborn && highbornCastle2.FactionType == Constants.FactionType.Highborn &&
-            decayCastle.FactionType == Constants.FactionType.Decay)
+            decayCastle.FactionType == Constants.FactionType.Decay && !wraithSpawnDialog)
         {
+            wraithSpawnDialog = true;
             levelState = LevelStates.HighbornCastlesCaptured;            
             PanToPOI(decayCastle);
         }

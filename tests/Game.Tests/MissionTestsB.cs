@@ -241,7 +241,7 @@ public class MissionTestsB
 	}
 
 	[Fact]
-	public void C01M07ChallengeBothHighbornCastlesBringTheBossAndTakingHisCastleAfterHisDeathWins()
+	public void C01M07ChallengeBothHighbornCastlesBringTheBossOnceAndTakingHisCastleAfterHisDeathWins()
 	{
 		Play.Start("C01M07Challenge");
 		Talk();
@@ -258,6 +258,10 @@ public class MissionTestsB
 		Actor lord = Play.Manager.EnemyFaction.Actors.First(a => a.Type == Constants.UnitType.WraithLord);
 		lord.Hitpoints = 1;
 		Order(Unit(Constants.UnitType.Paladin), lord.CellPosition.neighbors.Cast<Map.Cell>().First(c => c.Entity == null && c._terrainType == Map.TerrainType.Plains), lord.CellPosition, 300);
+		Assert.False(lord.IsActive);
+		// A later capture does not bring him back.
+		Take(Unit(Constants.UnitType.Sorceress), Place<Structure>(12, 8));
+		Assert.DoesNotContain(Talk(), line => line.Contains("SPAWN_BOSS_AND_DECAY_CASTLE"));
 		Assert.False(lord.IsActive);
 		Take(Unit(Constants.UnitType.Mage), Place<Structure>(17, 14));
 		Play.ReadDialog();
