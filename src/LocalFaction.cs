@@ -281,7 +281,7 @@ public class LocalFaction : Faction, IFactionView
    public void SetupSpellAOEIndicator(int range)
    {
       _spellAOEIndicator = GameObject.Instantiate(Resources.Load("Sprites/AOE")) as GameObject;
-      _spellAOEIndicator.GetComponent<Projector>().orthoGraphicSize = (2f * (float)range + 1);
+      _spellAOEIndicator.GetComponent<Projector>().orthographicSize = (2f * (float)range + 1);
    }
 
    private void UpdateSpellAOESelection()

@@ -199,8 +199,8 @@ namespace UnityEngine
 	{
 		// Blank art: a projector starts with a blank material, as a renderer does.
 		public Material material = new Material();
-		/// <summary>Size of the orthographic projection (the game spells it with a capital G).</summary>
-		public float orthoGraphicSize = 10f;
+		/// <summary>Size of the orthographic projection.</summary>
+		public float orthographicSize = 10f;
 	}
 
 	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
